@@ -3,14 +3,8 @@ using System;
 namespace SP49DevBoardGUI.MeasurementToolPlot
 {
     /// <summary>
-    /// Stop makes paint treat any window as long, drawing both buffers and the separator line.
+    /// Carries the new horizontal reference shift, in seconds as the suffix says.
     /// </summary>
-    enum RunMode { Streaming, Triggered, Stop};
-    /// <summary>
-    /// Only XDiff has drawing and mouse behaviour; Off draws no marker.
-    /// </summary>
-    enum MarkerMode {XDiff, Off};
-
     class HorizontalReferenceShiftedEventArgs : EventArgs
     {
         public double NewShift_s;
