@@ -1889,9 +1889,9 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     CheckFont = new Font(CheckFont, FontStyle.Bold);
                 }
                 g.DrawRectangle(GraphBorderPen, CheckPin0Rect.X, CheckPin0Rect.Y, CheckPin0Rect.Width, CheckPin0Rect.Height);
-                CheckStringSizeCurrent = g.MeasureString(CheckoxPin0StringText, this.Font);
                 g.DrawString(CheckoxPin0StringText, CheckFont, GridTextBrush, CheckPin0Rect.X + CheckPin0Rect.Width + 2, CheckPin0Rect.Y);
             }
+            CheckStringSizeCurrent = g.MeasureString(CheckoxPin0StringText, this.Font);
 
             // Pin 1's position depends on Pin 0's label width even when Pin 0 is hidden, so it
             // does not move once Pin 0 appears.
