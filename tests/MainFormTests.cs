@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using SP49DevBoardGUI;
 using Xunit;
-using static SP49DevBoardTests.PlotReading;
+using static SP49DevBoardTests.ControlProbe;
 
 namespace SP49DevBoardTests
 {
