@@ -28,12 +28,13 @@ namespace SP49DevBoardTests
                 Knob.Text = "VDUT";
                 Knob.CurValue = 2.5;
 
-                Bitmap Picture = Paint(Knob);
-
-                // At 50 % the knob image is turned by 180 degrees: its white pointer stands above
-                // the centre and the grey disc shows below it.
-                Assert.Equal(Color.FromArgb(255, 255, 255, 255), Picture.GetPixel(35, 15));
-                Assert.Equal(Color.FromArgb(255, 0x50, 0x50, 0x50), Picture.GetPixel(35, 45));
+                using (Bitmap Picture = Paint(Knob))
+                {
+                    // At 50 % the knob image is turned by 180 degrees: its white pointer stands
+                    // above the centre and the grey disc shows below it.
+                    Assert.Equal(Color.FromArgb(255, 255, 255, 255), Picture.GetPixel(35, 15));
+                    Assert.Equal(Color.FromArgb(255, 0x50, 0x50, 0x50), Picture.GetPixel(35, 45));
+                }
             }
         }
 
