@@ -83,6 +83,16 @@ namespace SP49DevBoardTests
         }
 
         /// <summary>
+        /// A left drag: the button goes down at one point, moves to another and goes up there.
+        /// </summary>
+        public static void Drag(Control Target, int FromX, int FromY, int ToX, int ToY)
+        {
+            Mouse(Target, "OnMouseDown", FromX, FromY);
+            Mouse(Target, "OnMouseMove", ToX, ToY);
+            Mouse(Target, "OnMouseUp", ToX, ToY);
+        }
+
+        /// <summary>
         /// Holds or releases Ctrl where Mono's X11 driver keeps the keyboard state that
         /// Control.ModifierKeys reads; a key event on a window would need the focus.
         /// </summary>

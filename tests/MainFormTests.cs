@@ -57,9 +57,7 @@ namespace SP49DevBoardTests
 
                 // A drag from the knob's upper left quadrant one knob width (50 px) to the right
                 // turns it by 50 %, from mid-scale to 5 V.
-                Mouse(Form.VdutKnob, "OnMouseDown", 15, 10);
-                Mouse(Form.VdutKnob, "OnMouseMove", 65, 10);
-                Mouse(Form.VdutKnob, "OnMouseUp", 65, 10);
+                Drag(Form.VdutKnob, 15, 10, 65, 10);
                 Tick(Form, 10);
 
                 Assert.InRange(AtMidScale, 0.0003, 0.0007);
@@ -116,11 +114,8 @@ namespace SP49DevBoardTests
                 Form.Show();
                 // Dragging the trigger handle up by the graph's height raises the level by ten
                 // divisions, from 1 mA to 11 mA, above the 5 mA bursts.
-                int GraphHeight = Form.Plot.Height - Form.Plot.TopMargin - Form.Plot.BottomMargin;
                 int RightMarginX = Form.Plot.Width - Form.Plot.RightMargin / 2;
-                Mouse(Form.Plot, "OnMouseDown", RightMarginX, Form.Plot.Height - Form.Plot.BottomMargin);
-                Mouse(Form.Plot, "OnMouseMove", RightMarginX, Form.Plot.TopMargin);
-                Mouse(Form.Plot, "OnMouseUp", RightMarginX, Form.Plot.TopMargin);
+                Drag(Form.Plot, RightMarginX, Form.Plot.Height - Form.Plot.BottomMargin, RightMarginX, Form.Plot.TopMargin);
                 Form.TriggeredButton.PerformClick();
 
                 Tick(Form, 3);

@@ -46,9 +46,7 @@ namespace SP49DevBoardTests
         {
             Rectangle Area = Graph(Plot);
             int Centre = Area.X + Area.Width / 2;
-            Mouse(Plot, "OnMouseDown", Centre, Area.Y + 5);
-            Mouse(Plot, "OnMouseMove", Centre + DistanceX, Area.Y + 5);
-            Mouse(Plot, "OnMouseUp", Centre + DistanceX, Area.Y + 5);
+            Drag(Plot, Centre, Area.Y + 5, Centre + DistanceX, Area.Y + 5);
         }
 
         [Fact]
@@ -255,9 +253,7 @@ namespace SP49DevBoardTests
                 Rectangle Area = Graph(Plot);
 
                 // The 1 mA handle sits one division above the bottom edge; up one more division.
-                Mouse(Plot, "OnMouseDown", Area.Right - 3, Area.Bottom - 30);
-                Mouse(Plot, "OnMouseMove", Area.Right - 3, Area.Bottom - 60);
-                Mouse(Plot, "OnMouseUp", Area.Right - 3, Area.Bottom - 60);
+                Drag(Plot, Area.Right - 3, Area.Bottom - 30, Area.Right - 3, Area.Bottom - 60);
 
                 Assert.Equal(0.002, Plot.VerticalRefMarker_A, 9);
                 Assert.Equal(new[] { 0.002 }, Reported.Select(i => System.Math.Round(i, 9)));

@@ -76,9 +76,7 @@ namespace SP49DevBoardTests
                 Knob.KnobPercentValue = 50;
 
                 // Upper left quadrant: moving right turns up, 50 % per knob width.
-                Mouse(Knob, "OnMouseDown", 15, 10);
-                Mouse(Knob, "OnMouseMove", 25, 10);
-                Mouse(Knob, "OnMouseUp", 25, 10);
+                Drag(Knob, 15, 10, 25, 10);
                 Assert.Equal(60, Knob.KnobPercentValue, 6);
 
                 // Once released, moving does nothing.
@@ -86,15 +84,11 @@ namespace SP49DevBoardTests
                 Assert.Equal(60, Knob.KnobPercentValue, 6);
 
                 // Lower right quadrant: moving right turns down.
-                Mouse(Knob, "OnMouseDown", 55, 50);
-                Mouse(Knob, "OnMouseMove", 65, 50);
-                Mouse(Knob, "OnMouseUp", 65, 50);
+                Drag(Knob, 55, 50, 65, 50);
                 Assert.Equal(50, Knob.KnobPercentValue, 6);
 
                 // Far past the end of the scale: clamped at 100 %.
-                Mouse(Knob, "OnMouseDown", 15, 10);
-                Mouse(Knob, "OnMouseMove", 115, 10);
-                Mouse(Knob, "OnMouseUp", 115, 10);
+                Drag(Knob, 15, 10, 115, 10);
                 Assert.Equal(100, Knob.KnobPercentValue, 6);
 
                 // A press beside the knob starts no drag.
