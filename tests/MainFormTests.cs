@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SP49DevBoardGUI;
+using SP49DevBoardGUI.MeasurementToolPlot;
 using Xunit;
 using static SP49DevBoardTests.ControlProbe;
 
@@ -87,6 +88,34 @@ namespace SP49DevBoardTests
                 Assert.InRange(Currents(Form.Plot, 0.53, 0.53).Single(), 0.0045, 0.0055);
                 Assert.True(StandardDeviation(Currents(Form.Plot, 0.25, 0.45)) < SingleSweepNoise / 2);
             }
+        }
+
+        [Fact]
+        public void RangeBoxRedrawsTheCurrentAtTheSetScale()
+        {
+            using (MainForm Form = new MainForm())
+            {
+                Form.Show();
+                Tick(Form, 10);
+                double RiseAtOneMilliampere = BurstRiseInDivisions(Form.Plot);
+
+                // The same samples at 2 mA a division: the burst's 4.5 mA rise above the resting
+                // current spans half as many divisions.
+                Form.RangeUpDown.Value = 2;
+
+                Assert.InRange(RiseAtOneMilliampere, 4.0, 5.0);
+                Assert.InRange(BurstRiseInDivisions(Form.Plot), 2.0, 2.5);
+            }
+        }
+
+        /// <summary>
+        /// How far the burst in the left half of the screen is drawn above the resting current, in
+        /// divisions of the graph's height.
+        /// </summary>
+        static double BurstRiseInDivisions(MeasurementToolPlot Plot)
+        {
+            List<double> Swept = Currents(Plot, 0.02, 0.48);
+            return (Swept.Max() - Median(Swept)) / Plot.VerticalUnitPerDiv_A;
         }
 
         [Fact]

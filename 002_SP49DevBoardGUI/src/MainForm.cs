@@ -10,8 +10,8 @@ namespace SP49DevBoardGUI
 {
     /// <summary>
     /// The program's window: the knob that sets the DUT supply voltage VDUT, the run buttons, the
-    /// number of triggered sweeps to average and the measurement plot, which a timer feeds from
-    /// the interface board.
+    /// number of triggered sweeps to average, the current range and the measurement plot, which a
+    /// timer feeds from the interface board.
     /// </summary>
     class MainForm : Form
     {
@@ -31,6 +31,8 @@ namespace SP49DevBoardGUI
         internal Button StopButton;
         internal Label AveragesLabel;
         internal NumericUpDown AveragesUpDown;
+        internal Label RangeLabel;
+        internal NumericUpDown RangeUpDown;
         internal MeasurementToolPlot.MeasurementToolPlot Plot;
         private Timer _FeedTimer;
 
@@ -82,11 +84,22 @@ namespace SP49DevBoardGUI
             AveragesUpDown.Maximum = 100;
             AveragesUpDown.SetBounds(420, 70, 60, 20);
 
+            RangeLabel = new Label();
+            RangeLabel.Text = "Current [mA / div]";
+            RangeLabel.SetBounds(500, 72, 120, 20);
+
+            RangeUpDown = new NumericUpDown();
+            RangeUpDown.DecimalPlaces = 3;
+            RangeUpDown.Minimum = 0.001M;
+            RangeUpDown.Value = 1;
+            RangeUpDown.SetBounds(620, 70, 70, 20);
+            RangeUpDown.ValueChanged += (sender, e) => Plot.RangeChange((double)RangeUpDown.Value / 1000);
+
             Plot = new MeasurementToolPlot.MeasurementToolPlot();
             Plot.SetBounds(12, 134, 876, 454);
             Plot.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 
-            Controls.AddRange(new Control[] { SupplyGroupbox, StreamingButton, TriggeredButton, StopButton, AveragesLabel, AveragesUpDown, Plot });
+            Controls.AddRange(new Control[] { SupplyGroupbox, StreamingButton, TriggeredButton, StopButton, AveragesLabel, AveragesUpDown, RangeLabel, RangeUpDown, Plot });
 
             _Board = new SP49_InterfaceBoard();
             _Board.VDUT = VdutKnob.CurValue;
