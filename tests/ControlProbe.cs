@@ -5,6 +5,11 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using SP49DevBoardGUI.MeasurementToolPlot;
+using Xunit;
+
+// Mono's Windows Forms keeps one X11 driver state for the whole process; test classes run one
+// after another so that no two windows are driven from two threads at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace SP49DevBoardTests
 {
