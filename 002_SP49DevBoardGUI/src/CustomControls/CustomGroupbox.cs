@@ -21,8 +21,8 @@ namespace SP49DevBoardGUI.CustomControls
 
             Brush backBrush = new SolidBrush(CustomBackColor);
             SizeF tagSize = graphics.MeasureString(this.Text, this.Font);
-            // A new brush is created on every paint and not disposed here.
             graphics.FillRectangle(backBrush, this.ClientRectangle.X, (this.ClientRectangle.Y + tagSize.Height / 2), this.Width, this.Height - tagSize.Height / 2 - 1);
+            backBrush.Dispose();
         }
     }
 }

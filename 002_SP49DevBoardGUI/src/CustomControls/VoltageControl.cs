@@ -23,7 +23,7 @@ namespace SP49DevBoardGUI.CustomControls
         public Color BorderPenColor
         {
             get { return _BorderPen.Color; }
-            set { _BorderPen = new Pen(value); Invalidate(); }
+            set { _BorderPen.Dispose(); _BorderPen = new Pen(value); Invalidate(); }
         }
 
         private int _CurveNumPixels = 10;
@@ -297,8 +297,13 @@ namespace SP49DevBoardGUI.CustomControls
             double AngleDeg = StartAngleDeg + (EndAngleDeg - StartAngleDeg) * KnobPercentValue / 100.0;
 
             // A rotated copy of the knob bitmap is made on every paint; clipping is allowed, so
-            // the image keeps its size.
-            g.DrawImage(RotateImage(CustomControls.ControlResources.RotaryKnob, (float)AngleDeg, false, true, Color.Transparent), RotaryKnobRect);
+            // the image keeps its size. The resource gives a new bitmap on each read, so both are
+            // disposed once drawn.
+            using (Bitmap KnobImage = CustomControls.ControlResources.RotaryKnob)
+            using (Bitmap RotatedKnobImage = RotateImage(KnobImage, (float)AngleDeg, false, true, Color.Transparent))
+            {
+                g.DrawImage(RotatedKnobImage, RotaryKnobRect);
+            }
 
 
             float ReadoutCaptionLeftOffset = 5;
