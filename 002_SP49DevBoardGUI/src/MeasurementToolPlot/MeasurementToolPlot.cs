@@ -1872,6 +1872,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             g.DrawRectangle(GraphBorderPen, CheckCurrentRect.X, CheckCurrentRect.Y, CheckCurrentRect.Width, CheckCurrentRect.Height);
             SizeF CheckStringSizeCurrent = g.MeasureString(CheckoxCurrentStringText, this.Font);
             g.DrawString(CheckoxCurrentStringText, CheckFont, GridTextBrush, CheckCurrentRect.X + CheckCurrentRect.Width + 2, CheckCurrentRect.Y);
+            if (_SelectedChannel == 0) { CheckFont.Dispose(); }
 
 
             // Pin check boxes are laid out to the right of the previous box's label; the mouse
@@ -1890,6 +1891,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 }
                 g.DrawRectangle(GraphBorderPen, CheckPin0Rect.X, CheckPin0Rect.Y, CheckPin0Rect.Width, CheckPin0Rect.Height);
                 g.DrawString(CheckoxPin0StringText, CheckFont, GridTextBrush, CheckPin0Rect.X + CheckPin0Rect.Width + 2, CheckPin0Rect.Y);
+                if (_SelectedChannel == 1) { CheckFont.Dispose(); }
             }
             CheckStringSizeCurrent = g.MeasureString(CheckoxPin0StringText, this.Font);
 
@@ -1910,6 +1912,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 g.DrawRectangle(GraphBorderPen, CheckPin1Rect.X, CheckPin1Rect.Y, CheckPin1Rect.Width, CheckPin1Rect.Height);
                 CheckStringSizeCurrent = g.MeasureString(CheckoxPin1StringText, this.Font);
                 g.DrawString(CheckoxPin1StringText, CheckFont, GridTextBrush, CheckPin1Rect.X + CheckPin1Rect.Width + 2, CheckPin1Rect.Y);
+                if (_SelectedChannel == 2) { CheckFont.Dispose(); }
             }
 
             PointF[] MarkerPointsHorizontal = new PointF[3];
@@ -2961,6 +2964,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 SizeF CheckStringSizePin0 = g.MeasureString(CheckoxPin0StringText, this.Font);
                 RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
                 SizeF CheckStringSizePin1 = g.MeasureString(CheckoxPin1StringText, this.Font);
+                g.Dispose();
 
                 if (e.Y >= CheckCurrentRect.Y && e.Y <= CheckCurrentRect.Y + CheckCurrentRect.Height && e.X >= CheckCurrentRect.X && e.X <= CheckCurrentRect.X + CheckCurrentRect.Width + CheckStringSizeCurrent.Width)
                 {
@@ -3179,6 +3183,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 SizeF CheckStringSizePin0 = g.MeasureString(CheckoxPin0StringText, this.Font);
                 RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
                 SizeF CheckStringSizePin1 = g.MeasureString(CheckoxPin1StringText, this.Font);
+                g.Dispose();
 
                 if (e.Y >= CheckCurrentRect.Y && e.Y <= CheckCurrentRect.Y + CheckCurrentRect.Height && e.X >= CheckCurrentRect.X && e.X <= CheckCurrentRect.X + CheckCurrentRect.Width + CheckStringSizeCurrent.Width)
                 {
@@ -3238,6 +3243,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 SizeF CheckStringSizePin0 = g.MeasureString(CheckoxPin0StringText, this.Font);
                 RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
                 SizeF CheckStringSizePin1 = g.MeasureString(CheckoxPin1StringText, this.Font);
+                g.Dispose();
 
                 if (e.Y >= CheckCurrentRect.Y && e.Y <= CheckCurrentRect.Y + CheckCurrentRect.Height && e.X >= CheckCurrentRect.X && e.X <= CheckCurrentRect.X + CheckCurrentRect.Width + CheckStringSizeCurrent.Width)
                 {
@@ -3596,6 +3602,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 SizeF CheckStringSizePin0 = g.MeasureString(CheckoxPin0StringText, this.Font);
                 RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
                 SizeF CheckStringSizePin1 = g.MeasureString(CheckoxPin1StringText, this.Font);
+                g.Dispose();
 
                 if (e.Y >= CheckCurrentRect.Y && e.Y <= CheckCurrentRect.Y + CheckCurrentRect.Height && e.X >= CheckCurrentRect.X && e.X <= CheckCurrentRect.X + CheckCurrentRect.Width + CheckStringSizeCurrent.Width)
                 {
