@@ -494,11 +494,17 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 {
                     _Pin0LevelPointList_0.Clear();
                 }
-                // Only the pin lists of set 0 are cleared here; set 1 pin lists are cleared at the
-                // next wrap into set 1.
+                lock (_Pin0LevelPointList_1)
+                {
+                    _Pin0LevelPointList_1.Clear();
+                }
                 lock (_Pin1LevelPointList_0)
                 {
                     _Pin1LevelPointList_0.Clear();
+                }
+                lock (_Pin1LevelPointList_1)
+                {
+                    _Pin1LevelPointList_1.Clear();
                 }
 
                 _CurListAdderSwitch = 0;
@@ -722,9 +728,17 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 {
                     _Pin0LevelPointList_0.Clear();
                 }
+                lock (_Pin0LevelPointList_1)
+                {
+                    _Pin0LevelPointList_1.Clear();
+                }
                 lock (_Pin1LevelPointList_0)
                 {
                     _Pin1LevelPointList_0.Clear();
+                }
+                lock (_Pin1LevelPointList_1)
+                {
+                    _Pin1LevelPointList_1.Clear();
                 }
 
                 _NumAveragesDoneCurList = 0;
@@ -1089,6 +1103,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
         /// </summary>
         protected override void OnResize(EventArgs e)
         {
+            base.OnResize(e);
             Invalidate();
         }
 
@@ -1366,7 +1381,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                         }
 
 
-                        PointsToPlot.Add(new PointF(t_firstPoint, Y_FirstPoint));
+                        PointsToPlot.Add(new PointF(t_Transition, Y_FirstPoint));
 
                         DrawTransitionPoint = true;
                     }
