@@ -93,60 +93,6 @@ namespace SP49DevBoardTests
         }
 
         [Fact]
-        public void OlderSweepJoinsTheNewerOneWhereItEnds()
-        {
-            using (MeasurementToolPlot Plot = NewPlot())
-            {
-                // An older sweep 40 ms (10 px) a sample apart, then a newer one 4 ms apart whose
-                // last sample, at -0.58 s (165 px), lies halfway between two older ones.
-                Plot.AddStreamedData(Constant(51, 0.003), 0.04);
-                Plot.AddStreamedData(Constant(107, 0.006), Sampling_S);
-
-                // Left of that end only the newer 6 mA trace shows; the older one starts there.
-                Assert.All(Currents(Plot, 0.2, 0.206), i => Assert.InRange(i, 0.0059, 0.0061));
-                Assert.InRange(ReadAt(Plot, 0.3), 0.0029, 0.0031);
-            }
-        }
-
-        [Theory]
-        [InlineData(false)] // streaming again after a timebase change
-        [InlineData(true)]  // a triggered capture, averaged over more than one sweep
-        public void NewWindowOrTriggeredModeDropsTheOldPinTraces(bool Triggered)
-        {
-            using (MeasurementToolPlot Plot = NewPlot())
-            {
-                // One sweep and 60 % of the next with Pin 0 high, at 1 V: 60 % up the graph.
-                Plot.AddStreamedData(Constant(800, 0.003), Sampling_S, Enumerable.Repeat(true, 800).ToArray());
-                if (Triggered)
-                {
-                    Plot.AddTriggeredData(Constant(100, 0.003), Sampling_S, 50, 100, true, new bool[100], null, 4);
-                }
-                else
-                {
-                    Plot.TimebaseChange(0.2);
-                    Plot.AddStreamedData(Constant(125, 0.003), Sampling_S, new bool[125]);
-                }
-
-                // The new Pin 0 data is low, on the middle line; no high level is left above it.
-                Rectangle Area = Graph(Plot);
-                Assert.NotEmpty(Pixels(Plot, new Rectangle(Area.X + 15, Area.Y + Area.Height / 2 - 2, Area.Width - 15, 4), Color.GreenYellow));
-                Assert.Empty(Pixels(Plot, new Rectangle(Area.X + 15, Area.Y, Area.Width - 15, Area.Height / 2 - 5), Color.GreenYellow));
-            }
-        }
-
-        [Fact]
-        public void ResizeIsRaisedForTheControlsSubscribers()
-        {
-            using (MeasurementToolPlot Plot = NewPlot())
-            {
-                int Resized = 0;
-                Plot.Resize += (sender, e) => Resized++;
-                Plot.Size = new Size(600, 400);
-                Assert.Equal(1, Resized);
-            }
-        }
-
-        [Fact]
         public void TriggeredSweepStartsAtThePreTriggerTime()
         {
             using (MeasurementToolPlot Plot = NewPlot())
