@@ -117,7 +117,7 @@ namespace SP49DevBoardGUI
         /// </summary>
         internal void FeedTimer_Tick(object sender, EventArgs e)
         {
-            double SamplingtimeS = Plot.HorizontalUntiPerDiv_S * Plot.NumHorizontalGrids / SamplesPerScreen;
+            double SamplingtimeS = Plot.HorizontalUnitPerDiv_S * Plot.NumHorizontalGrids / SamplesPerScreen;
             double[] CurMeasValues;
             bool[] PP2Levels;
             bool[] PP3Levels;

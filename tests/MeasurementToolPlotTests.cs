@@ -173,9 +173,9 @@ namespace SP49DevBoardTests
                 Plot.TimebaseChanged += (sender, e) => Reported.Add(e.NewTimebase_s);
 
                 Plot.TimebaseChange(1e-9);
-                Assert.Equal(1e-7, Plot.HorizontalUntiPerDiv_S, 15);
+                Assert.Equal(1e-7, Plot.HorizontalUnitPerDiv_S, 15);
                 Plot.TimebaseChange(0.05);
-                Assert.Equal(0.05, Plot.HorizontalUntiPerDiv_S, 15);
+                Assert.Equal(0.05, Plot.HorizontalUnitPerDiv_S, 15);
 
                 Assert.Equal(new[] { 1e-7, 0.05 }, Reported);
             }
@@ -215,12 +215,12 @@ namespace SP49DevBoardTests
                 Rectangle Area = Graph(Plot);
 
                 Mouse(Plot, "OnMouseWheel", Area.X + Area.Width / 2, Area.Y + 150, -120);
-                Assert.Equal(0.21, Plot.HorizontalUntiPerDiv_S, 9);
+                Assert.Equal(0.21, Plot.HorizontalUnitPerDiv_S, 9);
                 Assert.Equal(0, Plot.HorizontalOriginShift_S, 9);
 
                 // Over the right edge that edge keeps its time: 5 * 0.21 s = 5 * 0.2 s + 0.05 s.
                 Mouse(Plot, "OnMouseWheel", Area.Right, Area.Y + 150, 120);
-                Assert.Equal(0.2, Plot.HorizontalUntiPerDiv_S, 9);
+                Assert.Equal(0.2, Plot.HorizontalUnitPerDiv_S, 9);
                 Assert.Equal(0.05, Plot.HorizontalOriginShift_S, 9);
 
                 Assert.Equal(new[] { 0.21, 0.2 }, Reported.Select(t => System.Math.Round(t, 9)));

@@ -23,7 +23,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
         /// </summary>
         public bool RevertZoomingDirection; //Used in case the mouse wheel scrolling direction is inverted
         public Color ControlBackgroundColor;
-        public Brush GraphBackgrounBrush;
+        public Brush GraphBackgroundBrush;
         public Pen GraphBorderPen;
         public Pen GridLinePen;
         public Brush GridTextBrush;
@@ -116,7 +116,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
         /// </summary>
         double _HorizontalOriginMarkerStart;
 
-        bool _VerticalOriginMarkeMoving;
+        bool _VerticalOriginMarkerMoving;
         /// <summary>
         /// Mouse Y in pixels when a vertical drag started.
         /// </summary>
@@ -236,9 +236,9 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
         /// left-axis wheel and drag actions first.
         /// </summary>
         int _SelectedChannel;
-        string CheckoxCurrentStringText;
-        public string CheckoxPin0StringText;
-        public string CheckoxPin1StringText;
+        string CheckboxCurrentStringText;
+        public string CheckboxPin0StringText;
+        public string CheckboxPin1StringText;
 
 
         #region Events
@@ -296,7 +296,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
         public MeasurementToolPlot()
         {
             ControlBackgroundColor = Color.Black;
-            GraphBackgrounBrush = Brushes.Black;
+            GraphBackgroundBrush = Brushes.Black;
             GraphBorderPen = Pens.DarkGray;
             GridLinePen = new Pen(Color.DarkGray);
             GridLinePen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
@@ -372,9 +372,9 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             _Pin0ValuesReceived = false;
             _PlotPin1 = true;
             _Pin1ValuesReceived = false;
-            CheckoxCurrentStringText = "Current";
-            CheckoxPin0StringText = "PP2 logical level";
-            CheckoxPin1StringText = "PP3 logical level";
+            CheckboxCurrentStringText = "Current";
+            CheckboxPin0StringText = "PP2 logical level";
+            CheckboxPin1StringText = "PP3 logical level";
             _SelectedChannel = 0;
         }
 
@@ -944,7 +944,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             }
         }
 
-        public double HorizontalUntiPerDiv_S
+        public double HorizontalUnitPerDiv_S
         {
             get
             {
@@ -1476,7 +1476,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             g.Clear(ControlBackgroundColor);
 
             Rectangle ActualGraphArea = new Rectangle(FullGraphArea.X + LeftMargin, FullGraphArea.Y + TopMargin, FullGraphWidth - LeftMargin - RightMargin, FullGraphHeight - TopMargin - BottomMargin);
-            g.FillRectangle(GraphBackgrounBrush, ActualGraphArea);
+            g.FillRectangle(GraphBackgroundBrush, ActualGraphArea);
             g.DrawRectangle(GraphBorderPen, ActualGraphArea);
 
             float divWidth = Convert.ToSingle(ActualGraphArea.Width) / Convert.ToSingle(NumHorizontalGrids);
@@ -1885,8 +1885,8 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 CheckFont = new Font(CheckFont, FontStyle.Bold);
             }
             g.DrawRectangle(GraphBorderPen, CheckCurrentRect.X, CheckCurrentRect.Y, CheckCurrentRect.Width, CheckCurrentRect.Height);
-            SizeF CheckStringSizeCurrent = g.MeasureString(CheckoxCurrentStringText, this.Font);
-            g.DrawString(CheckoxCurrentStringText, CheckFont, GridTextBrush, CheckCurrentRect.X + CheckCurrentRect.Width + 2, CheckCurrentRect.Y);
+            SizeF CheckStringSizeCurrent = g.MeasureString(CheckboxCurrentStringText, this.Font);
+            g.DrawString(CheckboxCurrentStringText, CheckFont, GridTextBrush, CheckCurrentRect.X + CheckCurrentRect.Width + 2, CheckCurrentRect.Y);
             if (_SelectedChannel == 0) { CheckFont.Dispose(); }
 
 
@@ -1905,10 +1905,10 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     CheckFont = new Font(CheckFont, FontStyle.Bold);
                 }
                 g.DrawRectangle(GraphBorderPen, CheckPin0Rect.X, CheckPin0Rect.Y, CheckPin0Rect.Width, CheckPin0Rect.Height);
-                g.DrawString(CheckoxPin0StringText, CheckFont, GridTextBrush, CheckPin0Rect.X + CheckPin0Rect.Width + 2, CheckPin0Rect.Y);
+                g.DrawString(CheckboxPin0StringText, CheckFont, GridTextBrush, CheckPin0Rect.X + CheckPin0Rect.Width + 2, CheckPin0Rect.Y);
                 if (_SelectedChannel == 1) { CheckFont.Dispose(); }
             }
-            CheckStringSizeCurrent = g.MeasureString(CheckoxPin0StringText, this.Font);
+            CheckStringSizeCurrent = g.MeasureString(CheckboxPin0StringText, this.Font);
 
             // Pin 1's position depends on Pin 0's label width even when Pin 0 is hidden, so it
             // does not move once Pin 0 appears.
@@ -1925,8 +1925,8 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     CheckFont = new Font(CheckFont, FontStyle.Bold);
                 }
                 g.DrawRectangle(GraphBorderPen, CheckPin1Rect.X, CheckPin1Rect.Y, CheckPin1Rect.Width, CheckPin1Rect.Height);
-                CheckStringSizeCurrent = g.MeasureString(CheckoxPin1StringText, this.Font);
-                g.DrawString(CheckoxPin1StringText, CheckFont, GridTextBrush, CheckPin1Rect.X + CheckPin1Rect.Width + 2, CheckPin1Rect.Y);
+                CheckStringSizeCurrent = g.MeasureString(CheckboxPin1StringText, this.Font);
+                g.DrawString(CheckboxPin1StringText, CheckFont, GridTextBrush, CheckPin1Rect.X + CheckPin1Rect.Width + 2, CheckPin1Rect.Y);
                 if (_SelectedChannel == 2) { CheckFont.Dispose(); }
             }
 
@@ -2348,13 +2348,13 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
 
 
                         SizeF szMarkerXDiffStringSize = g.MeasureString(MarkerStringMeasurements, this.Font);
-                        PointF MarkerXDiffSringStart = new PointF();
+                        PointF MarkerXDiffStringStart = new PointF();
                         // Readout box centred between the two markers, placed just below the
                         // horizontal connecting line.
-                        MarkerXDiffSringStart.X = (float)(_MarkerPoint0.X + (_MarkerCurMousePosition.X - _MarkerPoint0.X) / 2 - szMarkerXDiffStringSize.Width / 2);
-                        MarkerXDiffSringStart.Y = _MarkerCurMousePosition.Y + 1;
-                        g.FillRectangle(MarkerLabelBackgroundBrush, MarkerXDiffSringStart.X, MarkerXDiffSringStart.Y, szMarkerXDiffStringSize.Width, szMarkerXDiffStringSize.Height);
-                        g.DrawString(MarkerStringMeasurements, this.Font, GridTextBrush, MarkerXDiffSringStart);
+                        MarkerXDiffStringStart.X = (float)(_MarkerPoint0.X + (_MarkerCurMousePosition.X - _MarkerPoint0.X) / 2 - szMarkerXDiffStringSize.Width / 2);
+                        MarkerXDiffStringStart.Y = _MarkerCurMousePosition.Y + 1;
+                        g.FillRectangle(MarkerLabelBackgroundBrush, MarkerXDiffStringStart.X, MarkerXDiffStringStart.Y, szMarkerXDiffStringSize.Width, szMarkerXDiffStringSize.Height);
+                        g.DrawString(MarkerStringMeasurements, this.Font, GridTextBrush, MarkerXDiffStringStart);
 
                     }
 
@@ -2489,11 +2489,11 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                         }
 
                         SizeF szMarkerXDiffStringSize = g.MeasureString(MarkerStringMeasurements, this.Font);
-                        PointF MarkerXDiffSringStart = new PointF();
-                        MarkerXDiffSringStart.X = (float)(_MarkerPoint0.X + (_MarkerPoint1.X - _MarkerPoint0.X) / 2 - szMarkerXDiffStringSize.Width / 2);
-                        MarkerXDiffSringStart.Y = _MarkerPoint1.Y + 1;
-                        g.FillRectangle(MarkerLabelBackgroundBrush, MarkerXDiffSringStart.X, MarkerXDiffSringStart.Y, szMarkerXDiffStringSize.Width, szMarkerXDiffStringSize.Height);
-                        g.DrawString(MarkerStringMeasurements, this.Font, GridTextBrush, MarkerXDiffSringStart);
+                        PointF MarkerXDiffStringStart = new PointF();
+                        MarkerXDiffStringStart.X = (float)(_MarkerPoint0.X + (_MarkerPoint1.X - _MarkerPoint0.X) / 2 - szMarkerXDiffStringSize.Width / 2);
+                        MarkerXDiffStringStart.Y = _MarkerPoint1.Y + 1;
+                        g.FillRectangle(MarkerLabelBackgroundBrush, MarkerXDiffStringStart.X, MarkerXDiffStringStart.Y, szMarkerXDiffStringSize.Width, szMarkerXDiffStringSize.Height);
+                        g.DrawString(MarkerStringMeasurements, this.Font, GridTextBrush, MarkerXDiffStringStart);
 
 
                     }
@@ -2738,7 +2738,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     Invalidate();
                 }
             }
-            else if (_VerticalOriginMarkeMoving)
+            else if (_VerticalOriginMarkerMoving)
             {
                 if (_MovingChannel == 0)
                 {
@@ -2974,11 +2974,11 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 // This box is 2 px lower than the one drawn in OnPaint; the hit area differs
                 // slightly from what is shown.
                 RectangleF CheckCurrentRect = new RectangleF(ActualGraphArea.X, ActualGraphArea.Y - (float)(TopMargin / 2f) + 2, (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
-                SizeF CheckStringSizeCurrent = g.MeasureString(CheckoxCurrentStringText, this.Font);
+                SizeF CheckStringSizeCurrent = g.MeasureString(CheckboxCurrentStringText, this.Font);
                 RectangleF CheckPin0Rect = new RectangleF(CheckCurrentRect.X + CheckCurrentRect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
-                SizeF CheckStringSizePin0 = g.MeasureString(CheckoxPin0StringText, this.Font);
+                SizeF CheckStringSizePin0 = g.MeasureString(CheckboxPin0StringText, this.Font);
                 RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
-                SizeF CheckStringSizePin1 = g.MeasureString(CheckoxPin1StringText, this.Font);
+                SizeF CheckStringSizePin1 = g.MeasureString(CheckboxPin1StringText, this.Font);
                 g.Dispose();
 
                 if (e.Y >= CheckCurrentRect.Y && e.Y <= CheckCurrentRect.Y + CheckCurrentRect.Height && e.X >= CheckCurrentRect.X && e.X <= CheckCurrentRect.X + CheckCurrentRect.Width + CheckStringSizeCurrent.Width)
@@ -3045,7 +3045,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     if (e.Y >= ActualMarkerAxisCenter - OriginMarkerWidth / 2.0f && e.Y <= ActualMarkerAxisCenter + OriginMarkerWidth / 2.0f && e.X >= ActualGraphArea.X && e.X <= ActualGraphArea.X + OriginMarkerHeight && !IsHighOverMarker)
                     {
                         IsHighOverMarker = true;
-                        _VerticalOriginMarkeMoving = true;
+                        _VerticalOriginMarkerMoving = true;
                         _VerticalOriginMarkerMovingStart = e.Y;
                         _VerticalOriginMarkerStart = _VerticalOriginMarkerShift_A;
                         _MovingChannel = 0;
@@ -3053,7 +3053,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     else if (e.X < ActualGraphArea.X && !IsHighOverMarker)
                     {
                         IsHighOverMarker = true;
-                        _VerticalOriginMarkeMoving = true;
+                        _VerticalOriginMarkerMoving = true;
                         _VerticalOriginMarkerMovingStart = e.Y;
                         _VerticalOriginMarkerStart = _VerticalOriginMarkerShift_A;
                         _MovingChannel = 0;
@@ -3065,7 +3065,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     if (e.Y >= ActualMarkerAxisCenter - OriginMarkerWidth / 2.0f && e.Y <= ActualMarkerAxisCenter + OriginMarkerWidth / 2.0f && e.X >= ActualGraphArea.X && e.X <= ActualGraphArea.X + OriginMarkerHeight && !IsHighOverMarker)
                     {
                         IsHighOverMarker = true;
-                        _VerticalOriginMarkeMoving = true;
+                        _VerticalOriginMarkerMoving = true;
                         _VerticalOriginMarkerMovingStart = e.Y;
                         _VerticalOriginMarkerStart = _VerticalPin0MarkerShift_V;
                         _MovingChannel = 1;
@@ -3073,7 +3073,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     else if (e.X < ActualGraphArea.X && !IsHighOverMarker)
                     {
                         IsHighOverMarker = true;
-                        _VerticalOriginMarkeMoving = true;
+                        _VerticalOriginMarkerMoving = true;
                         _VerticalOriginMarkerMovingStart = e.Y;
                         _VerticalOriginMarkerStart = _VerticalPin0MarkerShift_V;
                         _MovingChannel = 1;
@@ -3085,7 +3085,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     if (e.Y >= ActualMarkerAxisCenter - OriginMarkerWidth / 2.0f && e.Y <= ActualMarkerAxisCenter + OriginMarkerWidth / 2.0f && e.X >= ActualGraphArea.X && e.X <= ActualGraphArea.X + OriginMarkerHeight && !IsHighOverMarker)
                     {
                         IsHighOverMarker = true;
-                        _VerticalOriginMarkeMoving = true;
+                        _VerticalOriginMarkerMoving = true;
                         _VerticalOriginMarkerMovingStart = e.Y;
                         _VerticalOriginMarkerStart = _VerticalPin1MarkerShift_V;
                         _MovingChannel = 2;
@@ -3093,7 +3093,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     else if (e.X < ActualGraphArea.X && !IsHighOverMarker)
                     {
                         IsHighOverMarker = true;
-                        _VerticalOriginMarkeMoving = true;
+                        _VerticalOriginMarkerMoving = true;
                         _VerticalOriginMarkerMovingStart = e.Y;
                         _VerticalOriginMarkerStart = _VerticalPin1MarkerShift_V;
                         _MovingChannel = 2;
@@ -3107,7 +3107,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                         if (e.Y >= ActualMarkerAxisCenter - OriginMarkerWidth / 2.0f && e.Y <= ActualMarkerAxisCenter + OriginMarkerWidth / 2.0f && e.X >= ActualGraphArea.X && e.X <= ActualGraphArea.X + OriginMarkerHeight && !IsHighOverMarker)
                         {
                             IsHighOverMarker = true;
-                            _VerticalOriginMarkeMoving = true;
+                            _VerticalOriginMarkerMoving = true;
                             _VerticalOriginMarkerMovingStart = e.Y;
                             _VerticalOriginMarkerStart = _VerticalOriginMarkerShift_A;
                             _MovingChannel = 0;
@@ -3116,7 +3116,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                         else if (e.X < ActualGraphArea.X && !IsHighOverMarker)
                         {
                             IsHighOverMarker = true;
-                            _VerticalOriginMarkeMoving = true;
+                            _VerticalOriginMarkerMoving = true;
                             _VerticalOriginMarkerMovingStart = e.Y;
                             _VerticalOriginMarkerStart = _VerticalOriginMarkerShift_A;
                             _MovingChannel = 0;
@@ -3131,7 +3131,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                         if (e.Y >= ActualMarkerAxisCenter - OriginMarkerWidth / 2.0f && e.Y <= ActualMarkerAxisCenter + OriginMarkerWidth / 2.0f && e.X >= ActualGraphArea.X && e.X <= ActualGraphArea.X + OriginMarkerHeight && !IsHighOverMarker)
                         {
                             IsHighOverMarker = true;
-                            _VerticalOriginMarkeMoving = true;
+                            _VerticalOriginMarkerMoving = true;
                             _VerticalOriginMarkerMovingStart = e.Y;
                             _VerticalOriginMarkerStart = _VerticalPin0MarkerShift_V;
                             _MovingChannel = 1;
@@ -3140,7 +3140,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                         else if (e.X < ActualGraphArea.X && !IsHighOverMarker)
                         {
                             IsHighOverMarker = true;
-                            _VerticalOriginMarkeMoving = true;
+                            _VerticalOriginMarkerMoving = true;
                             _VerticalOriginMarkerMovingStart = e.Y;
                             _VerticalOriginMarkerStart = _VerticalPin0MarkerShift_V;
                             _MovingChannel = 1;
@@ -3153,7 +3153,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                         if (e.Y >= ActualMarkerAxisCenter - OriginMarkerWidth / 2.0f && e.Y <= ActualMarkerAxisCenter + OriginMarkerWidth / 2.0f && e.X >= ActualGraphArea.X && e.X <= ActualGraphArea.X + OriginMarkerHeight && !IsHighOverMarker)
                         {
                             IsHighOverMarker = true;
-                            _VerticalOriginMarkeMoving = true;
+                            _VerticalOriginMarkerMoving = true;
                             _VerticalOriginMarkerMovingStart = e.Y;
                             _VerticalOriginMarkerStart = _VerticalPin1MarkerShift_V;
                             _MovingChannel = 2;
@@ -3162,7 +3162,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                         else if (e.X < ActualGraphArea.X && !IsHighOverMarker)
                         {
                             IsHighOverMarker = true;
-                            _VerticalOriginMarkeMoving = true;
+                            _VerticalOriginMarkerMoving = true;
                             _VerticalOriginMarkerMovingStart = e.Y;
                             _VerticalOriginMarkerStart = _VerticalPin1MarkerShift_V;
                             _MovingChannel = 2;
@@ -3193,11 +3193,11 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
 
 
                 RectangleF CheckCurrentRect = new RectangleF(ActualGraphArea.X, ActualGraphArea.Y - (float)(TopMargin / 2f) + 2, (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
-                SizeF CheckStringSizeCurrent = g.MeasureString(CheckoxCurrentStringText, this.Font);
+                SizeF CheckStringSizeCurrent = g.MeasureString(CheckboxCurrentStringText, this.Font);
                 RectangleF CheckPin0Rect = new RectangleF(CheckCurrentRect.X + CheckCurrentRect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
-                SizeF CheckStringSizePin0 = g.MeasureString(CheckoxPin0StringText, this.Font);
+                SizeF CheckStringSizePin0 = g.MeasureString(CheckboxPin0StringText, this.Font);
                 RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
-                SizeF CheckStringSizePin1 = g.MeasureString(CheckoxPin1StringText, this.Font);
+                SizeF CheckStringSizePin1 = g.MeasureString(CheckboxPin1StringText, this.Font);
                 g.Dispose();
 
                 if (e.Y >= CheckCurrentRect.Y && e.Y <= CheckCurrentRect.Y + CheckCurrentRect.Height && e.X >= CheckCurrentRect.X && e.X <= CheckCurrentRect.X + CheckCurrentRect.Width + CheckStringSizeCurrent.Width)
@@ -3253,11 +3253,11 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
 
 
                 RectangleF CheckCurrentRect = new RectangleF(ActualGraphArea.X, ActualGraphArea.Y - (float)(TopMargin / 2f) + 2, (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
-                SizeF CheckStringSizeCurrent = g.MeasureString(CheckoxCurrentStringText, this.Font);
+                SizeF CheckStringSizeCurrent = g.MeasureString(CheckboxCurrentStringText, this.Font);
                 RectangleF CheckPin0Rect = new RectangleF(CheckCurrentRect.X + CheckCurrentRect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
-                SizeF CheckStringSizePin0 = g.MeasureString(CheckoxPin0StringText, this.Font);
+                SizeF CheckStringSizePin0 = g.MeasureString(CheckboxPin0StringText, this.Font);
                 RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
-                SizeF CheckStringSizePin1 = g.MeasureString(CheckoxPin1StringText, this.Font);
+                SizeF CheckStringSizePin1 = g.MeasureString(CheckboxPin1StringText, this.Font);
                 g.Dispose();
 
                 if (e.Y >= CheckCurrentRect.Y && e.Y <= CheckCurrentRect.Y + CheckCurrentRect.Height && e.X >= CheckCurrentRect.X && e.X <= CheckCurrentRect.X + CheckCurrentRect.Width + CheckStringSizeCurrent.Width)
@@ -3322,7 +3322,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     }
                     Invalidate();
                 }
-                else if (_MarkerActive && !_HorizontalOriginMarkerMoving && !_VerticalOriginMarkeMoving && !_VerticalRefMarkerMoving)
+                else if (_MarkerActive && !_HorizontalOriginMarkerMoving && !_VerticalOriginMarkerMoving && !_VerticalRefMarkerMoving)
                 {
                     // The mouse-up that ends the activating double click is skipped so it does not
                     // place a point.
@@ -3367,7 +3367,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 
 
                 _HorizontalOriginMarkerMoving = false;
-                _VerticalOriginMarkeMoving = false;
+                _VerticalOriginMarkerMoving = false;
                 _VerticalRefMarkerMoving = false;
             }
 
@@ -3612,11 +3612,11 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 Graphics g = this.CreateGraphics();
 
                 RectangleF CheckCurrentRect = new RectangleF(ActualGraphArea.X, ActualGraphArea.Y - (float)(TopMargin / 2f) + 2, (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
-                SizeF CheckStringSizeCurrent = g.MeasureString(CheckoxCurrentStringText, this.Font);
+                SizeF CheckStringSizeCurrent = g.MeasureString(CheckboxCurrentStringText, this.Font);
                 RectangleF CheckPin0Rect = new RectangleF(CheckCurrentRect.X + CheckCurrentRect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
-                SizeF CheckStringSizePin0 = g.MeasureString(CheckoxPin0StringText, this.Font);
+                SizeF CheckStringSizePin0 = g.MeasureString(CheckboxPin0StringText, this.Font);
                 RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
-                SizeF CheckStringSizePin1 = g.MeasureString(CheckoxPin1StringText, this.Font);
+                SizeF CheckStringSizePin1 = g.MeasureString(CheckboxPin1StringText, this.Font);
                 g.Dispose();
 
                 if (e.Y >= CheckCurrentRect.Y && e.Y <= CheckCurrentRect.Y + CheckCurrentRect.Height && e.X >= CheckCurrentRect.X && e.X <= CheckCurrentRect.X + CheckCurrentRect.Width + CheckStringSizeCurrent.Width)
