@@ -664,9 +664,9 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             _ContinuousStream_CurT = t;
 
             // Example: MaxRefreshRate 50 gives a 20 ms minimum gap between invalidations.
-            double _PeriodMilliSec = 1000f / MaxRefreshRate;
-            TimeSpan _LastDrawingSpan = (DateTime.Now - _LastDraw);
-            if (_LastDrawingSpan.TotalMilliseconds >= _PeriodMilliSec)
+            double PeriodMilliSec = 1000f / MaxRefreshRate;
+            TimeSpan LastDrawingSpan = (DateTime.Now - _LastDraw);
+            if (LastDrawingSpan.TotalMilliseconds >= PeriodMilliSec)
             {
                 if (RefreshNeeded)
                 {
@@ -934,11 +934,11 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
 
             _ContinuousStream_CurT = t;
 
-            double _PeriodMilliSec = 1000f / MaxRefreshRate;
-            TimeSpan _LastDrawingSpan = (DateTime.Now - _LastDraw);
+            double PeriodMilliSec = 1000f / MaxRefreshRate;
+            TimeSpan LastDrawingSpan = (DateTime.Now - _LastDraw);
             // Unlike streaming, any chunk that averaged or finished a sweep forces a repaint
             // regardless of the rate limit.
-            if (_LastDrawingSpan.TotalMilliseconds >= _PeriodMilliSec | RefreshNeeded)
+            if (LastDrawingSpan.TotalMilliseconds >= PeriodMilliSec | RefreshNeeded)
             {
                 Invalidate();
             }
@@ -1479,15 +1479,15 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             g.FillRectangle(GraphBackgroundBrush, ActualGraphArea);
             g.DrawRectangle(GraphBorderPen, ActualGraphArea);
 
-            float divWidth = Convert.ToSingle(ActualGraphArea.Width) / Convert.ToSingle(NumHorizontalGrids);
+            float divSize = Convert.ToSingle(ActualGraphArea.Width) / Convert.ToSingle(NumHorizontalGrids);
             for (int i = 0; i < NumHorizontalGrids; i++)
             {
-                g.DrawLine(GridLinePen, ActualGraphArea.X + (i + 1) * divWidth, Convert.ToSingle(ActualGraphArea.Y), ActualGraphArea.X + (i + 1) * divWidth, Convert.ToSingle(ActualGraphArea.Y + ActualGraphArea.Height));
+                g.DrawLine(GridLinePen, ActualGraphArea.X + (i + 1) * divSize, Convert.ToSingle(ActualGraphArea.Y), ActualGraphArea.X + (i + 1) * divSize, Convert.ToSingle(ActualGraphArea.Y + ActualGraphArea.Height));
             }
-            divWidth = Convert.ToSingle(ActualGraphArea.Height) / Convert.ToSingle(NumVerticalGrids);
+            divSize = Convert.ToSingle(ActualGraphArea.Height) / Convert.ToSingle(NumVerticalGrids);
             for (int i = 0; i < NumVerticalGrids; i++)
             {
-                g.DrawLine(GridLinePen, Convert.ToSingle(ActualGraphArea.X), ActualGraphArea.Y + (i + 1) * divWidth, Convert.ToSingle(ActualGraphArea.X + ActualGraphArea.Width), ActualGraphArea.Y + (i + 1) * divWidth);
+                g.DrawLine(GridLinePen, Convert.ToSingle(ActualGraphArea.X), ActualGraphArea.Y + (i + 1) * divSize, Convert.ToSingle(ActualGraphArea.X + ActualGraphArea.Width), ActualGraphArea.Y + (i + 1) * divSize);
             }
 
 
@@ -1497,8 +1497,8 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             double AMin = -NumVerticalGrids / 2.0f * _VerticalUnitPerDiv_A + _VerticalOriginMarkerShift_A;
             double AMax = NumVerticalGrids / 2.0f * _VerticalUnitPerDiv_A + _VerticalOriginMarkerShift_A;
 
-            double PinxMin = -NumVerticalGrids / 2.0f * _VerticalUnitPerDiv_Pinx_V + _VerticalPin0MarkerShift_V;
-            double PinxMax = NumVerticalGrids / 2.0f * _VerticalUnitPerDiv_Pinx_V + _VerticalPin0MarkerShift_V;
+            double Pin0Min = -NumVerticalGrids / 2.0f * _VerticalUnitPerDiv_Pinx_V + _VerticalPin0MarkerShift_V;
+            double Pin0Max = NumVerticalGrids / 2.0f * _VerticalUnitPerDiv_Pinx_V + _VerticalPin0MarkerShift_V;
 
             double Pin1Min = -NumVerticalGrids / 2.0f * _VerticalUnitPerDiv_Pinx_V + _VerticalPin1MarkerShift_V;
             double Pin1Max = NumVerticalGrids / 2.0f * _VerticalUnitPerDiv_Pinx_V + _VerticalPin1MarkerShift_V;
@@ -1637,12 +1637,12 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     AlreadyPlotted_tMax = tMin - 1;
                     if (Pin0NotFullyAvailablePoints1 != null && Pin0NotFullyAvailablePoints1.Length > 0 && _PlotPin0)
                     {
-                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints1, tMin, tMax, double.NegativeInfinity, PinxMin, PinxMax, g, Pin0LinePen, Pin0PointMarkerBrush);
+                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints1, tMin, tMax, double.NegativeInfinity, Pin0Min, Pin0Max, g, Pin0LinePen, Pin0PointMarkerBrush);
                         AlreadyPlotted_tMax = Pin0NotFullyAvailablePoints1[Pin0NotFullyAvailablePoints1.Length - 1].X;
                     }
                     if (Pin0NotFullyAvailablePoints0 != null && Pin0NotFullyAvailablePoints0.Length > 0 && _PlotPin0)
                     {
-                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints0, tMin, tMax, AlreadyPlotted_tMax, PinxMin, PinxMax, g, Pin0LinePen, Pin0PointMarkerBrush);
+                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints0, tMin, tMax, AlreadyPlotted_tMax, Pin0Min, Pin0Max, g, Pin0LinePen, Pin0PointMarkerBrush);
                     }
                 }
                 if (_SelectedChannel != 2)
@@ -1677,12 +1677,12 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     AlreadyPlotted_tMax = tMin - 1;
                     if (Pin0NotFullyAvailablePoints1 != null && Pin0NotFullyAvailablePoints1.Length > 0 && _PlotPin0)
                     {
-                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints1, tMin, tMax, double.NegativeInfinity, PinxMin, PinxMax, g, Pin0LinePen, Pin0PointMarkerBrush);
+                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints1, tMin, tMax, double.NegativeInfinity, Pin0Min, Pin0Max, g, Pin0LinePen, Pin0PointMarkerBrush);
                         AlreadyPlotted_tMax = Pin0NotFullyAvailablePoints1[Pin0NotFullyAvailablePoints1.Length - 1].X;
                     }
                     if (Pin0NotFullyAvailablePoints0 != null && Pin0NotFullyAvailablePoints0.Length > 0 && _PlotPin0)
                     {
-                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints0, tMin, tMax, AlreadyPlotted_tMax, PinxMin, PinxMax, g, Pin0LinePen, Pin0PointMarkerBrush);
+                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints0, tMin, tMax, AlreadyPlotted_tMax, Pin0Min, Pin0Max, g, Pin0LinePen, Pin0PointMarkerBrush);
                     }
                 }
                 else if (_SelectedChannel == 2)
@@ -1716,11 +1716,11 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 {
                     if (Pin0NotFullyAvailablePoints0 != null && Pin0NotFullyAvailablePoints0.Length > 0 && _PlotPin0)
                     {
-                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints0, tMin, tMax, double.NegativeInfinity, PinxMin, PinxMax, g, Pin0LinePen, Pin0PointMarkerBrush);
+                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints0, tMin, tMax, double.NegativeInfinity, Pin0Min, Pin0Max, g, Pin0LinePen, Pin0PointMarkerBrush);
                     }
                     else if (Pin0NotFullyAvailablePoints1 != null && Pin0NotFullyAvailablePoints1.Length > 0 && _PlotPin0)
                     {
-                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints1, tMin, tMax, double.NegativeInfinity, PinxMin, PinxMax, g, Pin0LinePen, Pin0PointMarkerBrush);
+                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints1, tMin, tMax, double.NegativeInfinity, Pin0Min, Pin0Max, g, Pin0LinePen, Pin0PointMarkerBrush);
                     }
                 }
                 if (_SelectedChannel != 2)
@@ -1749,11 +1749,11 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 {
                     if (Pin0NotFullyAvailablePoints0 != null && Pin0NotFullyAvailablePoints0.Length > 0 && _PlotPin0)
                     {
-                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints0, tMin, tMax, double.NegativeInfinity, PinxMin, PinxMax, g, Pin0LinePen, Pin0PointMarkerBrush);
+                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints0, tMin, tMax, double.NegativeInfinity, Pin0Min, Pin0Max, g, Pin0LinePen, Pin0PointMarkerBrush);
                     }
                     else if (Pin0NotFullyAvailablePoints1 != null && Pin0NotFullyAvailablePoints1.Length > 0 && _PlotPin0)
                     {
-                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints1, tMin, tMax, double.NegativeInfinity, PinxMin, PinxMax, g, Pin0LinePen, Pin0PointMarkerBrush);
+                        DrawPointsFromList(ActualGraphArea, Pin0NotFullyAvailablePoints1, tMin, tMax, double.NegativeInfinity, Pin0Min, Pin0Max, g, Pin0LinePen, Pin0PointMarkerBrush);
                     }
                 }
                 else if(_SelectedChannel == 2)
@@ -1839,29 +1839,29 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
 
 
 
-            string RangeString = "A";
-            double RangeUnitMultiplier = 1;
+            string TriggerUnit = "A";
+            double TriggerUnitMultiplier = 1;
             if(Math.Abs(Math.Round(_VerticalRefMarker_A, HorizontalLabel_Digits)) >= 1)
             {
-                RangeString = "A";
-                RangeUnitMultiplier = 1;
+                TriggerUnit = "A";
+                TriggerUnitMultiplier = 1;
             }
             else if(Math.Abs(Math.Round(_VerticalRefMarker_A * 1000, HorizontalLabel_Digits)) >= 1)
             {
-                RangeString = "mA";
-                RangeUnitMultiplier = 1000;
+                TriggerUnit = "mA";
+                TriggerUnitMultiplier = 1000;
             }
             else if(Math.Abs(Math.Round(_VerticalRefMarker_A * 1000000, HorizontalLabel_Digits)) >= 1)
             {
-                RangeString = "µA";
-                RangeUnitMultiplier = 1000000;
+                TriggerUnit = "µA";
+                TriggerUnitMultiplier = 1000000;
             }
             else
             {
-                RangeString = "nA";
-                RangeUnitMultiplier = 1000000000;
+                TriggerUnit = "nA";
+                TriggerUnitMultiplier = 1000000000;
             }
-            string TriggerLabel = "Trigger: " + Math.Round(_VerticalRefMarker_A * RangeUnitMultiplier, VerticalLabel_Digits).ToString() + RangeString;
+            string TriggerLabel = "Trigger: " + Math.Round(_VerticalRefMarker_A * TriggerUnitMultiplier, VerticalLabel_Digits).ToString() + TriggerUnit;
             g.DrawString(TriggerLabel, this.Font, GridTextBrush, Convert.ToSingle(FullGraphArea.X + 2 + 300), Convert.ToSingle(FullGraphArea.Y + 2));
 
             // Averaging status appears only when more than one sweep is requested.
@@ -3425,17 +3425,17 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             }
             else if (e.Y > ActualGraphArea.Y + ActualGraphArea.Height)
             {
-                double TimebaseHorizontalChange = 1;
-                double HorizontalTimebase = _HorizontalOriginMarkerShift_S;
+                double HorizontalShiftFactor = 1;
+                double HorizontalShift = _HorizontalOriginMarkerShift_S;
                 // The zero check stops an endless loop when the shift is zero.
-                for (; Math.Abs(Math.Round(HorizontalTimebase + 0.00000001, 0)) < 1 && HorizontalTimebase != 0; HorizontalTimebase *= 10)
+                for (; Math.Abs(Math.Round(HorizontalShift + 0.00000001, 0)) < 1 && HorizontalShift != 0; HorizontalShift *= 10)
                 {
-                    TimebaseHorizontalChange *= 10;
+                    HorizontalShiftFactor *= 10;
                 }
 
-                double HorizontalIncrement = 1 / TimebaseHorizontalChange / 10; //If current timebase is below 1
+                double HorizontalIncrement = 1 / HorizontalShiftFactor / 10; //If current shift is below 1
                 // Step is at least 1 µs and is 1 µs when the shift is zero.
-                if (HorizontalTimebase == 0 || HorizontalIncrement < 1e-6)
+                if (HorizontalShift == 0 || HorizontalIncrement < 1e-6)
                 {
                     HorizontalIncrement = 1e-6;
                 }
@@ -3460,27 +3460,27 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             {
                 if (_SelectedChannel == 0)
                 {
-                    double RangeChange = 1;
-                    double Range = _VerticalOriginMarkerShift_A;
-                    for (; Math.Round(Math.Abs(Range) + 0.00000001, 0) < 1 && Range != 0; Range *= 10)
+                    double ShiftFactor = 1;
+                    double Shift = _VerticalOriginMarkerShift_A;
+                    for (; Math.Round(Math.Abs(Shift) + 0.00000001, 0) < 1 && Shift != 0; Shift *= 10)
                     {
-                        RangeChange *= 10;
+                        ShiftFactor *= 10;
                     }
 
-                    double RangeIncrement = 1 / RangeChange / 10; //If current Range is below 1
+                    double ShiftIncrement = 1 / ShiftFactor / 10; //If current Shift is below 1
                     // Current offset steps are at least 100 nA; pin offsets below use at least 1
                     // mV.
-                    if (Range == 0 || RangeIncrement < 100e-9)
+                    if (Shift == 0 || ShiftIncrement < 100e-9)
                     {
-                        RangeIncrement = 100e-9;
+                        ShiftIncrement = 100e-9;
                     }
                     if (e.Delta * (RevertZoomingDirection ? -1 : 1) < 0)
                     {
-                        _VerticalOriginMarkerShift_A += RangeIncrement;
+                        _VerticalOriginMarkerShift_A += ShiftIncrement;
                     }
                     else
                     {
-                        _VerticalOriginMarkerShift_A -= RangeIncrement;
+                        _VerticalOriginMarkerShift_A -= ShiftIncrement;
                     }
                     VerticalReferenceShiftedEventArgs e1 = new VerticalReferenceShiftedEventArgs();
                     e1.NewShift_s = _VerticalOriginMarkerShift_A;
@@ -3494,25 +3494,25 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 }
                 else if (_SelectedChannel == 1)
                 {
-                    double RangeChange = 1;
-                    double Range = _VerticalPin0MarkerShift_V;
-                    for (; Math.Round(Math.Abs(Range) + 0.00000001, 0) < 1 && Range != 0; Range *= 10)
+                    double ShiftFactor = 1;
+                    double Shift = _VerticalPin0MarkerShift_V;
+                    for (; Math.Round(Math.Abs(Shift) + 0.00000001, 0) < 1 && Shift != 0; Shift *= 10)
                     {
-                        RangeChange *= 10;
+                        ShiftFactor *= 10;
                     }
 
-                    double RangeIncrement = 1 / RangeChange / 10; //If current Range is below 1
-                    if (Range == 0 || RangeIncrement < 1e-3)
+                    double ShiftIncrement = 1 / ShiftFactor / 10; //If current Shift is below 1
+                    if (Shift == 0 || ShiftIncrement < 1e-3)
                     {
-                        RangeIncrement = 1e-3;
+                        ShiftIncrement = 1e-3;
                     }
                     if (e.Delta * (RevertZoomingDirection ? -1 : 1) < 0)
                     {
-                        _VerticalPin0MarkerShift_V += RangeIncrement;
+                        _VerticalPin0MarkerShift_V += ShiftIncrement;
                     }
                     else
                     {
-                        _VerticalPin0MarkerShift_V -= RangeIncrement;
+                        _VerticalPin0MarkerShift_V -= ShiftIncrement;
                     }
                     VerticalReferenceShiftedEventArgs e1 = new VerticalReferenceShiftedEventArgs();
                     e1.NewShift_s = _VerticalOriginMarkerShift_A;
@@ -3524,25 +3524,25 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 }
                 else if (_SelectedChannel == 2)
                 {
-                    double RangeChange = 1;
-                    double Range = _VerticalPin1MarkerShift_V;
-                    for (; Math.Round(Math.Abs(Range) + 0.00000001, 0) < 1 && Range != 0; Range *= 10)
+                    double ShiftFactor = 1;
+                    double Shift = _VerticalPin1MarkerShift_V;
+                    for (; Math.Round(Math.Abs(Shift) + 0.00000001, 0) < 1 && Shift != 0; Shift *= 10)
                     {
-                        RangeChange *= 10;
+                        ShiftFactor *= 10;
                     }
 
-                    double RangeIncrement = 1 / RangeChange / 10; //If current Range is below 1
-                    if (Range == 0 || RangeIncrement < 1e-3)
+                    double ShiftIncrement = 1 / ShiftFactor / 10; //If current Shift is below 1
+                    if (Shift == 0 || ShiftIncrement < 1e-3)
                     {
-                        RangeIncrement = 1e-3;
+                        ShiftIncrement = 1e-3;
                     }
                     if (e.Delta * (RevertZoomingDirection ? -1 : 1) < 0)
                     {
-                        _VerticalPin1MarkerShift_V += RangeIncrement;
+                        _VerticalPin1MarkerShift_V += ShiftIncrement;
                     }
                     else
                     {
-                        _VerticalPin1MarkerShift_V -= RangeIncrement;
+                        _VerticalPin1MarkerShift_V -= ShiftIncrement;
                     }
                     VerticalReferenceShiftedEventArgs e1 = new VerticalReferenceShiftedEventArgs();
                     e1.NewShift_s = _VerticalOriginMarkerShift_A;
@@ -3556,31 +3556,31 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             }
             else if (e.X > ActualGraphArea.X + ActualGraphArea.Width)
             {
-                double TimebaseVerticalChange = 1;
-                double VerticalTimebase = _VerticalRefMarker_A;
+                double VerticalRefFactor = 1;
+                double VerticalRef = _VerticalRefMarker_A;
                 // Abs is applied after rounding here, so a negative level between −0.5 and 0 ends
                 // the loop at once and the step becomes 0.1 A.
-                for (; Math.Abs(Math.Round(VerticalTimebase + 0.00000001, 0)) < 1 && VerticalTimebase != 0; VerticalTimebase *= 10)
+                for (; Math.Abs(Math.Round(VerticalRef + 0.00000001, 0)) < 1 && VerticalRef != 0; VerticalRef *= 10)
                 {
-                    TimebaseVerticalChange *= 10;
+                    VerticalRefFactor *= 10;
                 }
 
-                double VerticalIncrement = 1 / TimebaseVerticalChange / 10; //If current timebase is below 1
+                double VerticalRefIncrement = 1 / VerticalRefFactor / 10; //If current level is below 1
 
-                if (VerticalTimebase == 0 || VerticalIncrement < 100e-9)
+                if (VerticalRef == 0 || VerticalRefIncrement < 100e-9)
                 {
-                    VerticalIncrement = 100e-9;
+                    VerticalRefIncrement = 100e-9;
                 }
 
                 // The sign is inverted compared with the other wheel actions, so this wheel
                 // direction raises the level where the others lower it.
                 if (e.Delta * (RevertZoomingDirection ? 1 : -1) < 0)
                 {
-                    _VerticalRefMarker_A += VerticalIncrement;
+                    _VerticalRefMarker_A += VerticalRefIncrement;
                 }
                 else
                 {
-                    _VerticalRefMarker_A -= VerticalIncrement;
+                    _VerticalRefMarker_A -= VerticalRefIncrement;
                 }
                 VerticalReferenceShiftedEventArgs e1 = new VerticalReferenceShiftedEventArgs();
                 e1.NewShift_s = _VerticalRefMarker_A;
