@@ -117,7 +117,7 @@ namespace SP49_InterfaceBoard_Library {
 				if (PreambleNumChips % 2 != 0) {
 					// Rounding up to an even count keeps the alternating 1,0 preamble made of
 					// whole chip pairs, so the chip after it starts on a pair boundary.
-					PreambleNumChips++; ; // Preamble must be even (otherwise we are not completely manchester-coding compatible anymore!)
+					PreambleNumChips++; // Preamble must be even (otherwise we are not completely manchester-coding compatible anymore!)
 				}
 			}
 			int NumSyncPatternChips = 0;
@@ -131,7 +131,7 @@ namespace SP49_InterfaceBoard_Library {
 			// The buffer is rounded up to whole bytes. For example, 16 preamble + 18 sync + 2
 			// payload bytes (32 chips) = 66 chips, which needs 9 bytes. The last byte holds only 2
 			// real chips, and LFTelegramNumChips gives the true count.
-			_LFTelegramPayloadChips = new byte[(int)Math.Ceiling(((double)PreambleNumChips + NumSyncPatternChips + NumPayloadChips) / 8.0)];
+			_LFTelegramPayloadChips = new byte[(int)Math.Ceiling((PreambleNumChips + NumSyncPatternChips + NumPayloadChips) / 8.0)];
 
 			int ChipCounter = 0;
 
@@ -235,7 +235,7 @@ namespace SP49_InterfaceBoard_Library {
 			if (PreambleDurationMs > 0.0) {
 				PreambleNumChips = (int)Math.Ceiling((PreambleDurationMs / 1000.0) * LFTelegramBaudrate * 2.0);
 				if (PreambleNumChips % 2 != 0) {
-					PreambleNumChips++; ; // Preamble must be even (otherwise we are not completely manchester-coding compatible anymore!)
+					PreambleNumChips++; // Preamble must be even (otherwise we are not completely manchester-coding compatible anymore!)
 				}
 			}
 
@@ -250,7 +250,7 @@ namespace SP49_InterfaceBoard_Library {
 				NumPayloadChips = PayloadBits.Length * 2;
 			}
 
-			_LFTelegramPayloadChips = new byte[(int)Math.Ceiling(((double)PreambleNumChips + NumSyncPatternChips + NumPayloadChips) / 8.0)];
+			_LFTelegramPayloadChips = new byte[(int)Math.Ceiling((PreambleNumChips + NumSyncPatternChips + NumPayloadChips) / 8.0)];
 			int ChipCounter = 0;
 
 			// if Preamble shall be added ...

@@ -516,7 +516,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
 
             // Short windows only repaint when a sweep wraps, so a partial sweep is not drawn in
             // pieces; windows of ContinuousPlottingTime or more repaint as data arrives.
-            bool RefreshNeeded = ((tMax - tMin) >= ContinuousPlottingTime) ? true : false;
+            bool RefreshNeeded = (tMax - tMin) >= ContinuousPlottingTime;
 
             double t = 0;
             if (_CurListAdderSwitch == 0)
@@ -539,8 +539,8 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                                 _PointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(CurMeasValues[n])));
                                 // A level array shorter than the current array just leaves the pin
                                 // list shorter; points are still paired by time, not index.
-                                if (Pin0Levels != null && Pin0Levels.Length > n) { _Pin0LevelPointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(Pin0Levels[n] ? 1f : 0f))); }
-                                if (Pin1Levels != null && Pin1Levels.Length > n) { _Pin1LevelPointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(Pin1Levels[n] ? 1f : 0f))); }
+                                if (Pin0Levels != null && Pin0Levels.Length > n) { _Pin0LevelPointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Pin0Levels[n] ? 1f : 0f)); }
+                                if (Pin1Levels != null && Pin1Levels.Length > n) { _Pin1LevelPointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Pin1Levels[n] ? 1f : 0f)); }
                                 NumAdded++;
                                 t += SamplingtimeS;
 
@@ -578,8 +578,8 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                                 for (int n = NumAdded; n < CurMeasValues.Length; n++)
                                 {
                                     _PointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(CurMeasValues[n])));
-                                    if (Pin0Levels != null && Pin0Levels.Length > n) { _Pin0LevelPointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(Pin0Levels[n] ? 1f : 0f))); }
-                                    if (Pin1Levels != null && Pin1Levels.Length > n) { _Pin1LevelPointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(Pin1Levels[n] ? 1f : 0f))); }
+                                    if (Pin0Levels != null && Pin0Levels.Length > n) { _Pin0LevelPointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Pin0Levels[n] ? 1f : 0f)); }
+                                    if (Pin1Levels != null && Pin1Levels.Length > n) { _Pin1LevelPointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Pin1Levels[n] ? 1f : 0f)); }
                                     NumAdded++;
                                     t += SamplingtimeS;
 
@@ -609,8 +609,8 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                             for (int n = 0; n < CurMeasValues.Length; n++)
                             {
                                 _PointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(CurMeasValues[n])));
-                                if (Pin0Levels != null && Pin0Levels.Length > n) { _Pin0LevelPointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(Pin0Levels[n] ? 1f : 0f))); }
-                                if (Pin1Levels != null && Pin1Levels.Length > n) { _Pin1LevelPointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(Pin1Levels[n] ? 1f : 0f))); }
+                                if (Pin0Levels != null && Pin0Levels.Length > n) { _Pin0LevelPointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Pin0Levels[n] ? 1f : 0f)); }
+                                if (Pin1Levels != null && Pin1Levels.Length > n) { _Pin1LevelPointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Pin1Levels[n] ? 1f : 0f)); }
                                 NumAdded++;
                                 t += SamplingtimeS;
 
@@ -644,8 +644,8 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                                 for (int n = NumAdded; n < CurMeasValues.Length; n++)
                                 {
                                     _PointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(CurMeasValues[n])));
-                                    if (Pin0Levels != null && Pin0Levels.Length > n) { _Pin0LevelPointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(Pin0Levels[n] ? 1f : 0f))); }
-                                    if (Pin1Levels != null && Pin1Levels.Length > n) { _Pin1LevelPointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(Pin1Levels[n] ? 1f : 0f))); }
+                                    if (Pin0Levels != null && Pin0Levels.Length > n) { _Pin0LevelPointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Pin0Levels[n] ? 1f : 0f)); }
+                                    if (Pin1Levels != null && Pin1Levels.Length > n) { _Pin1LevelPointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Pin1Levels[n] ? 1f : 0f)); }
                                     NumAdded++;
                                     t += SamplingtimeS;
 
@@ -755,7 +755,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             // Stored after the reset check so the next call compares against the latest request.
             _TargetNumAverage = NumSamplesToAverage;
 
-            bool RefreshNeeded = ((tMax - tMin) >= ContinuousPlottingTime) ? true : false;
+            bool RefreshNeeded = (tMax - tMin) >= ContinuousPlottingTime;
 
 
             double t = 0;
@@ -779,8 +779,8 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                                 {
                                     _PointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(CurMeasValues[n])));
 
-                                    if (Pin0Levels != null && Pin0Levels.Length > n) { _Pin0LevelPointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(Pin0Levels[n] ? 1f : 0f))); }
-                                    if (Pin1Levels != null && Pin1Levels.Length > n) { _Pin1LevelPointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(Pin1Levels[n] ? 1f : 0f))); }
+                                    if (Pin0Levels != null && Pin0Levels.Length > n) { _Pin0LevelPointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Pin0Levels[n] ? 1f : 0f)); }
+                                    if (Pin1Levels != null && Pin1Levels.Length > n) { _Pin1LevelPointList_0.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Pin1Levels[n] ? 1f : 0f)); }
 
                                     t += SamplingtimeS;
                                 }
@@ -802,11 +802,11 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                                     }
                                     if (Pin0Levels != null && Pin0Levels.Length > n && _NumPointsAddedCurAvg < _Pin0LevelPointList_0.Count)
                                     {
-                                        _Pin0LevelPointList_0[_NumPointsAddedCurAvg] = new PointF(_Pin0LevelPointList_0[_NumPointsAddedCurAvg].X, (_Pin0LevelPointList_0[_NumPointsAddedCurAvg].Y * _NumAveragesDoneCurList + Convert.ToSingle(Pin0Levels[n] ? 1f : 0f)) / (_NumAveragesDoneCurList + 1));
+                                        _Pin0LevelPointList_0[_NumPointsAddedCurAvg] = new PointF(_Pin0LevelPointList_0[_NumPointsAddedCurAvg].X, (_Pin0LevelPointList_0[_NumPointsAddedCurAvg].Y * _NumAveragesDoneCurList + (Pin0Levels[n] ? 1f : 0f)) / (_NumAveragesDoneCurList + 1));
                                     }
                                     if (Pin1Levels != null && Pin1Levels.Length > n && _NumPointsAddedCurAvg < _Pin1LevelPointList_0.Count)
                                     {
-                                        _Pin1LevelPointList_0[_NumPointsAddedCurAvg] = new PointF(_Pin1LevelPointList_0[_NumPointsAddedCurAvg].X, (_Pin1LevelPointList_0[_NumPointsAddedCurAvg].Y * _NumAveragesDoneCurList + Convert.ToSingle(Pin1Levels[n] ? 1f : 0f)) / (_NumAveragesDoneCurList + 1));
+                                        _Pin1LevelPointList_0[_NumPointsAddedCurAvg] = new PointF(_Pin1LevelPointList_0[_NumPointsAddedCurAvg].X, (_Pin1LevelPointList_0[_NumPointsAddedCurAvg].Y * _NumAveragesDoneCurList + (Pin1Levels[n] ? 1f : 0f)) / (_NumAveragesDoneCurList + 1));
                                     }
                                     _NumPointsAddedCurAvg++;
 
@@ -869,8 +869,8 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                                 {
                                     _PointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(CurMeasValues[n])));
 
-                                    if (Pin0Levels != null && Pin0Levels.Length > n) { _Pin0LevelPointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(Pin0Levels[n] ? 1f : 0f))); }
-                                    if (Pin1Levels != null && Pin1Levels.Length > n) { _Pin1LevelPointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Convert.ToSingle(Pin1Levels[n] ? 1f : 0f))); }
+                                    if (Pin0Levels != null && Pin0Levels.Length > n) { _Pin0LevelPointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Pin0Levels[n] ? 1f : 0f)); }
+                                    if (Pin1Levels != null && Pin1Levels.Length > n) { _Pin1LevelPointList_1.Add(new PointF(Convert.ToSingle(t + SamplingtimeS), Pin1Levels[n] ? 1f : 0f)); }
                                     t += SamplingtimeS;
                                 }
                                 _CurrentNumAverage = 0;
@@ -886,11 +886,11 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                                     }
                                     if (Pin0Levels != null && Pin0Levels.Length > n && _NumPointsAddedCurAvg < _Pin0LevelPointList_1.Count)
                                     {
-                                        _Pin0LevelPointList_1[_NumPointsAddedCurAvg] = new PointF(_Pin0LevelPointList_1[_NumPointsAddedCurAvg].X, (_Pin0LevelPointList_1[_NumPointsAddedCurAvg].Y * _NumAveragesDoneCurList + Convert.ToSingle(Pin0Levels[n] ? 1f : 0f)) / (_NumAveragesDoneCurList + 1));
+                                        _Pin0LevelPointList_1[_NumPointsAddedCurAvg] = new PointF(_Pin0LevelPointList_1[_NumPointsAddedCurAvg].X, (_Pin0LevelPointList_1[_NumPointsAddedCurAvg].Y * _NumAveragesDoneCurList + (Pin0Levels[n] ? 1f : 0f)) / (_NumAveragesDoneCurList + 1));
                                     }
                                     if (Pin1Levels != null && Pin1Levels.Length > n && _NumPointsAddedCurAvg < _Pin1LevelPointList_1.Count)
                                     {
-                                        _Pin1LevelPointList_1[_NumPointsAddedCurAvg] = new PointF(_Pin1LevelPointList_1[_NumPointsAddedCurAvg].X, (_Pin1LevelPointList_1[_NumPointsAddedCurAvg].Y * _NumAveragesDoneCurList + Convert.ToSingle(Pin1Levels[n] ? 1f : 0f)) / (_NumAveragesDoneCurList + 1));
+                                        _Pin1LevelPointList_1[_NumPointsAddedCurAvg] = new PointF(_Pin1LevelPointList_1[_NumPointsAddedCurAvg].X, (_Pin1LevelPointList_1[_NumPointsAddedCurAvg].Y * _NumAveragesDoneCurList + (Pin1Levels[n] ? 1f : 0f)) / (_NumAveragesDoneCurList + 1));
                                     }
                                     _NumPointsAddedCurAvg++;
 
@@ -1364,7 +1364,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                             t_Transition = ActualGraphArea.X;
                         }
 
-                        Y_FirstPoint = (float)((t_Transition - t_firstPoint) / (PlotPoint.X - t_firstPoint) * (PlotPoint.Y - Y_FirstPoint) + Y_FirstPoint); //Assuming linearity between two points.
+                        Y_FirstPoint = (t_Transition - t_firstPoint) / (PlotPoint.X - t_firstPoint) * (PlotPoint.Y - Y_FirstPoint) + Y_FirstPoint; //Assuming linearity between two points.
 
                         if (Y_FirstPoint > ActualGraphArea.Y + ActualGraphArea.Height)
                         {
@@ -1424,7 +1424,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 float t_LastPoint = (float)((Points[LastPointLoc + 1].X - tMin) / (tMax - tMin) * ActualGraphArea.Width + ActualGraphArea.X);
                 float Y_LastPoint = (float)(ActualGraphArea.Y + ActualGraphArea.Height - (Points[LastPointLoc + 1].Y - YMin) / (YMax - YMin) * ActualGraphArea.Height);
 
-                Y_LastPoint = (float)((ActualGraphArea.X + ActualGraphArea.Width - PointsToPlot[PointsToPlot.Count - 1].X) / (t_LastPoint - PointsToPlot[PointsToPlot.Count - 1].X) * (Y_LastPoint - PointsToPlot[PointsToPlot.Count - 1].Y) + PointsToPlot[PointsToPlot.Count - 1].Y); //Assuming linearity between two points.
+                Y_LastPoint = (ActualGraphArea.X + ActualGraphArea.Width - PointsToPlot[PointsToPlot.Count - 1].X) / (t_LastPoint - PointsToPlot[PointsToPlot.Count - 1].X) * (Y_LastPoint - PointsToPlot[PointsToPlot.Count - 1].Y) + PointsToPlot[PointsToPlot.Count - 1].Y; //Assuming linearity between two points.
 
                 if (Y_LastPoint > ActualGraphArea.Y + ActualGraphArea.Height)
                 {
@@ -1449,7 +1449,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     SizeF CharSize = g.MeasureString("x", this.Font);
                     for (int i = 0; i < PointsToPlot.Count; i++)
                     {
-                        g.DrawString("x", this.Font, DesiredPointMarkerBrush, (float)(PointsToPlot[i].X - CharSize.Width / 2f), (float)(PointsToPlot[i].Y - CharSize.Height / 2f));
+                        g.DrawString("x", this.Font, DesiredPointMarkerBrush, PointsToPlot[i].X - CharSize.Width / 2f, PointsToPlot[i].Y - CharSize.Height / 2f);
                     }
                 }
             }
@@ -1479,15 +1479,15 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             g.FillRectangle(GraphBackgroundBrush, ActualGraphArea);
             g.DrawRectangle(GraphBorderPen, ActualGraphArea);
 
-            float divSize = Convert.ToSingle(ActualGraphArea.Width) / Convert.ToSingle(NumHorizontalGrids);
+            float divSize = Convert.ToSingle(ActualGraphArea.Width) / NumHorizontalGrids;
             for (int i = 0; i < NumHorizontalGrids; i++)
             {
-                g.DrawLine(GridLinePen, ActualGraphArea.X + (i + 1) * divSize, Convert.ToSingle(ActualGraphArea.Y), ActualGraphArea.X + (i + 1) * divSize, Convert.ToSingle(ActualGraphArea.Y + ActualGraphArea.Height));
+                g.DrawLine(GridLinePen, ActualGraphArea.X + (i + 1) * divSize, ActualGraphArea.Y, ActualGraphArea.X + (i + 1) * divSize, ActualGraphArea.Y + ActualGraphArea.Height);
             }
-            divSize = Convert.ToSingle(ActualGraphArea.Height) / Convert.ToSingle(NumVerticalGrids);
+            divSize = Convert.ToSingle(ActualGraphArea.Height) / NumVerticalGrids;
             for (int i = 0; i < NumVerticalGrids; i++)
             {
-                g.DrawLine(GridLinePen, Convert.ToSingle(ActualGraphArea.X), ActualGraphArea.Y + (i + 1) * divSize, Convert.ToSingle(ActualGraphArea.X + ActualGraphArea.Width), ActualGraphArea.Y + (i + 1) * divSize);
+                g.DrawLine(GridLinePen, ActualGraphArea.X, ActualGraphArea.Y + (i + 1) * divSize, ActualGraphArea.X + ActualGraphArea.Width, ActualGraphArea.Y + (i + 1) * divSize);
             }
 
 
@@ -1808,7 +1808,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 TimeMultiplier = 1000000000.0f;
             }
             string xLabel = "Horizontal: " + Math.Round(_HorizontalUnitPerDiv_S * TimeMultiplier, HorizontalLabel_Digits).ToString() + TimeUnit + " / div";
-            g.DrawString(xLabel, this.Font, GridTextBrush, Convert.ToSingle(FullGraphArea.X + 2), Convert.ToSingle(FullGraphArea.Y + 2));
+            g.DrawString(xLabel, this.Font, GridTextBrush, FullGraphArea.X + 2, FullGraphArea.Y + 2);
 
             string IunitLabel = "A";
             double IUnitMultiplier = 1;
@@ -1835,7 +1835,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 IUnitMultiplier = 1000000000.0f;
             }
             string yLabel = "Vertical: " + Math.Round(_VerticalUnitPerDiv_A * IUnitMultiplier, VerticalLabel_Digits).ToString() + IunitLabel + " / div";
-            g.DrawString(yLabel, this.Font, GridTextBrush, Convert.ToSingle(FullGraphArea.X + 2 + 150), Convert.ToSingle(FullGraphArea.Y + 2));
+            g.DrawString(yLabel, this.Font, GridTextBrush, FullGraphArea.X + 2 + 150, FullGraphArea.Y + 2);
 
 
 
@@ -1862,19 +1862,19 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 TriggerUnitMultiplier = 1000000000;
             }
             string TriggerLabel = "Trigger: " + Math.Round(_VerticalRefMarker_A * TriggerUnitMultiplier, VerticalLabel_Digits).ToString() + TriggerUnit;
-            g.DrawString(TriggerLabel, this.Font, GridTextBrush, Convert.ToSingle(FullGraphArea.X + 2 + 300), Convert.ToSingle(FullGraphArea.Y + 2));
+            g.DrawString(TriggerLabel, this.Font, GridTextBrush, FullGraphArea.X + 2 + 300, FullGraphArea.Y + 2);
 
             // Averaging status appears only when more than one sweep is requested.
             if (_TargetNumAverage > 1)
             {
                 string AverageLabel = "Averaging: " + _CurrentNumAverage + "/" + _TargetNumAverage + " averaged";
-                g.DrawString(AverageLabel, this.Font, GridTextBrush, Convert.ToSingle(FullGraphArea.X + 2 + 400), Convert.ToSingle(FullGraphArea.Y + 2));
+                g.DrawString(AverageLabel, this.Font, GridTextBrush, FullGraphArea.X + 2 + 400, FullGraphArea.Y + 2);
             }
 
 
             // Current check box: a square about half the top margin high, at the left of the
             // plot's top edge.
-            RectangleF CheckCurrentRect = new RectangleF(ActualGraphArea.X, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+            RectangleF CheckCurrentRect = new RectangleF(ActualGraphArea.X, ActualGraphArea.Y - TopMargin / 2f, TopMargin / 2f - 4, TopMargin / 2f - 4);
             if(_PlotCurrent)
             {
                 g.FillRectangle(PointMarkerBrush, CheckCurrentRect);
@@ -1892,7 +1892,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
 
             // Pin check boxes are laid out to the right of the previous box's label; the mouse
             // handlers rebuild the same layout to hit-test them.
-            RectangleF CheckPin0Rect = new RectangleF(CheckCurrentRect.X + CheckCurrentRect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+            RectangleF CheckPin0Rect = new RectangleF(CheckCurrentRect.X + CheckCurrentRect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - TopMargin / 2f, TopMargin / 2f - 4, TopMargin / 2f - 4);
             if (_Pin0ValuesReceived)
             {
                 if (_PlotPin0)
@@ -1912,7 +1912,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
 
             // Pin 1's position depends on Pin 0's label width even when Pin 0 is hidden, so it
             // does not move once Pin 0 appears.
-            RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+            RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - TopMargin / 2f, TopMargin / 2f - 4, TopMargin / 2f - 4);
             if (_Pin1ValuesReceived)
             {
                 if (_PlotPin1)
@@ -2001,7 +2001,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             g.FillPolygon(RefMarkerBrush, TriggerMarker);
 
             #region Tick labels on display borders
-            float LineSpaceWidth = Convert.ToSingle(ActualGraphArea.Width) / Convert.ToSingle(NumHorizontalGrids);
+            float LineSpaceWidth = Convert.ToSingle(ActualGraphArea.Width) / NumHorizontalGrids;
             bool TicksOverlapping = false;
             TimeUnit = "s";
             TimeMultiplier = 1;
@@ -2044,12 +2044,12 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 }
                 else
                 {
-                    g.DrawString(TimeString, this.Font, GridTextBrush, ActualGraphArea.X + i * LineSpaceWidth - szLabelSize.Width / 2, Convert.ToSingle(ActualGraphArea.Y) + Convert.ToSingle(ActualGraphArea.Height));
+                    g.DrawString(TimeString, this.Font, GridTextBrush, ActualGraphArea.X + i * LineSpaceWidth - szLabelSize.Width / 2, ActualGraphArea.Y + ActualGraphArea.Height);
                 }
             }
 
 
-            float LineSpaceHeight = Convert.ToSingle(ActualGraphArea.Height) / Convert.ToSingle(NumVerticalGrids);
+            float LineSpaceHeight = Convert.ToSingle(ActualGraphArea.Height) / NumVerticalGrids;
             TicksOverlapping = false;
             IunitLabel = "A";
             IUnitMultiplier = 1;
@@ -2351,7 +2351,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                         PointF MarkerXDiffStringStart = new PointF();
                         // Readout box centred between the two markers, placed just below the
                         // horizontal connecting line.
-                        MarkerXDiffStringStart.X = (float)(_MarkerPoint0.X + (_MarkerCurMousePosition.X - _MarkerPoint0.X) / 2 - szMarkerXDiffStringSize.Width / 2);
+                        MarkerXDiffStringStart.X = _MarkerPoint0.X + (_MarkerCurMousePosition.X - _MarkerPoint0.X) / 2 - szMarkerXDiffStringSize.Width / 2;
                         MarkerXDiffStringStart.Y = _MarkerCurMousePosition.Y + 1;
                         g.FillRectangle(MarkerLabelBackgroundBrush, MarkerXDiffStringStart.X, MarkerXDiffStringStart.Y, szMarkerXDiffStringSize.Width, szMarkerXDiffStringSize.Height);
                         g.DrawString(MarkerStringMeasurements, this.Font, GridTextBrush, MarkerXDiffStringStart);
@@ -2490,7 +2490,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
 
                         SizeF szMarkerXDiffStringSize = g.MeasureString(MarkerStringMeasurements, this.Font);
                         PointF MarkerXDiffStringStart = new PointF();
-                        MarkerXDiffStringStart.X = (float)(_MarkerPoint0.X + (_MarkerPoint1.X - _MarkerPoint0.X) / 2 - szMarkerXDiffStringSize.Width / 2);
+                        MarkerXDiffStringStart.X = _MarkerPoint0.X + (_MarkerPoint1.X - _MarkerPoint0.X) / 2 - szMarkerXDiffStringSize.Width / 2;
                         MarkerXDiffStringStart.Y = _MarkerPoint1.Y + 1;
                         g.FillRectangle(MarkerLabelBackgroundBrush, MarkerXDiffStringStart.X, MarkerXDiffStringStart.Y, szMarkerXDiffStringSize.Width, szMarkerXDiffStringSize.Height);
                         g.DrawString(MarkerStringMeasurements, this.Font, GridTextBrush, MarkerXDiffStringStart);
@@ -2973,11 +2973,11 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
 
                 // This box is 2 px lower than the one drawn in OnPaint; the hit area differs
                 // slightly from what is shown.
-                RectangleF CheckCurrentRect = new RectangleF(ActualGraphArea.X, ActualGraphArea.Y - (float)(TopMargin / 2f) + 2, (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+                RectangleF CheckCurrentRect = new RectangleF(ActualGraphArea.X, ActualGraphArea.Y - TopMargin / 2f + 2, TopMargin / 2f - 4, TopMargin / 2f - 4);
                 SizeF CheckStringSizeCurrent = g.MeasureString(CheckboxCurrentStringText, this.Font);
-                RectangleF CheckPin0Rect = new RectangleF(CheckCurrentRect.X + CheckCurrentRect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+                RectangleF CheckPin0Rect = new RectangleF(CheckCurrentRect.X + CheckCurrentRect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - TopMargin / 2f, TopMargin / 2f - 4, TopMargin / 2f - 4);
                 SizeF CheckStringSizePin0 = g.MeasureString(CheckboxPin0StringText, this.Font);
-                RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+                RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - TopMargin / 2f, TopMargin / 2f - 4, TopMargin / 2f - 4);
                 SizeF CheckStringSizePin1 = g.MeasureString(CheckboxPin1StringText, this.Font);
                 g.Dispose();
 
@@ -3192,11 +3192,11 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 Graphics g = this.CreateGraphics();
 
 
-                RectangleF CheckCurrentRect = new RectangleF(ActualGraphArea.X, ActualGraphArea.Y - (float)(TopMargin / 2f) + 2, (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+                RectangleF CheckCurrentRect = new RectangleF(ActualGraphArea.X, ActualGraphArea.Y - TopMargin / 2f + 2, TopMargin / 2f - 4, TopMargin / 2f - 4);
                 SizeF CheckStringSizeCurrent = g.MeasureString(CheckboxCurrentStringText, this.Font);
-                RectangleF CheckPin0Rect = new RectangleF(CheckCurrentRect.X + CheckCurrentRect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+                RectangleF CheckPin0Rect = new RectangleF(CheckCurrentRect.X + CheckCurrentRect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - TopMargin / 2f, TopMargin / 2f - 4, TopMargin / 2f - 4);
                 SizeF CheckStringSizePin0 = g.MeasureString(CheckboxPin0StringText, this.Font);
-                RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+                RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - TopMargin / 2f, TopMargin / 2f - 4, TopMargin / 2f - 4);
                 SizeF CheckStringSizePin1 = g.MeasureString(CheckboxPin1StringText, this.Font);
                 g.Dispose();
 
@@ -3252,11 +3252,11 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
 
 
 
-                RectangleF CheckCurrentRect = new RectangleF(ActualGraphArea.X, ActualGraphArea.Y - (float)(TopMargin / 2f) + 2, (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+                RectangleF CheckCurrentRect = new RectangleF(ActualGraphArea.X, ActualGraphArea.Y - TopMargin / 2f + 2, TopMargin / 2f - 4, TopMargin / 2f - 4);
                 SizeF CheckStringSizeCurrent = g.MeasureString(CheckboxCurrentStringText, this.Font);
-                RectangleF CheckPin0Rect = new RectangleF(CheckCurrentRect.X + CheckCurrentRect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+                RectangleF CheckPin0Rect = new RectangleF(CheckCurrentRect.X + CheckCurrentRect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - TopMargin / 2f, TopMargin / 2f - 4, TopMargin / 2f - 4);
                 SizeF CheckStringSizePin0 = g.MeasureString(CheckboxPin0StringText, this.Font);
-                RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+                RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - TopMargin / 2f, TopMargin / 2f - 4, TopMargin / 2f - 4);
                 SizeF CheckStringSizePin1 = g.MeasureString(CheckboxPin1StringText, this.Font);
                 g.Dispose();
 
@@ -3611,11 +3611,11 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             {
                 Graphics g = this.CreateGraphics();
 
-                RectangleF CheckCurrentRect = new RectangleF(ActualGraphArea.X, ActualGraphArea.Y - (float)(TopMargin / 2f) + 2, (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+                RectangleF CheckCurrentRect = new RectangleF(ActualGraphArea.X, ActualGraphArea.Y - TopMargin / 2f + 2, TopMargin / 2f - 4, TopMargin / 2f - 4);
                 SizeF CheckStringSizeCurrent = g.MeasureString(CheckboxCurrentStringText, this.Font);
-                RectangleF CheckPin0Rect = new RectangleF(CheckCurrentRect.X + CheckCurrentRect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+                RectangleF CheckPin0Rect = new RectangleF(CheckCurrentRect.X + CheckCurrentRect.Width + 2 + CheckStringSizeCurrent.Width + 5, ActualGraphArea.Y - TopMargin / 2f, TopMargin / 2f - 4, TopMargin / 2f - 4);
                 SizeF CheckStringSizePin0 = g.MeasureString(CheckboxPin0StringText, this.Font);
-                RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - (float)(TopMargin / 2f), (float)(TopMargin / 2f - 4), (float)(TopMargin / 2f - 4));
+                RectangleF CheckPin1Rect = new RectangleF(CheckPin0Rect.X + CheckPin0Rect.Width + 2 + CheckStringSizePin0.Width + 5, ActualGraphArea.Y - TopMargin / 2f, TopMargin / 2f - 4, TopMargin / 2f - 4);
                 SizeF CheckStringSizePin1 = g.MeasureString(CheckboxPin1StringText, this.Font);
                 g.Dispose();
 
