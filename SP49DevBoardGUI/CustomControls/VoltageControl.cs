@@ -655,7 +655,6 @@ namespace SP49DevBoardGUI.CustomControls
         {
             Rectangle TotalArea = this.ClientRectangle;
             Rectangle KnobArea = new Rectangle(TotalArea.X, TotalArea.Y, (int)Math.Round(TotalArea.Width * 0.37), TotalArea.Height);
-            Rectangle ReadoutArea = new Rectangle(TotalArea.X + KnobArea.Width, TotalArea.Y, TotalArea.Width - KnobArea.Width, TotalArea.Height);
 
             // While dragging, movement is mapped onto rotation by the quadrant of the knob where
             // the drag started, so circling clockwise always raises the value.
@@ -771,7 +770,6 @@ namespace SP49DevBoardGUI.CustomControls
         {
             Rectangle TotalArea = this.ClientRectangle;
             Rectangle KnobArea = new Rectangle(TotalArea.X, TotalArea.Y, (int)Math.Round(TotalArea.Width * 0.37), TotalArea.Height);
-            Rectangle ReadoutArea = new Rectangle(TotalArea.X + KnobArea.Width, TotalArea.Y, TotalArea.Width - KnobArea.Width, TotalArea.Height);
 
             RectangleF RotaryKnobRect = GetRotaryKnobRect(KnobArea);
             if (e.X > RotaryKnobRect.X && e.X < RotaryKnobRect.X + RotaryKnobRect.Width)
@@ -795,7 +793,6 @@ namespace SP49DevBoardGUI.CustomControls
         {
             Rectangle TotalArea = this.ClientRectangle;
             Rectangle KnobArea = new Rectangle(TotalArea.X, TotalArea.Y, (int)Math.Round(TotalArea.Width * 0.37), TotalArea.Height);
-            Rectangle ReadoutArea = new Rectangle(TotalArea.X + KnobArea.Width, TotalArea.Y, TotalArea.Width - KnobArea.Width, TotalArea.Height);
 
             RectangleF RotaryKnobRect = GetRotaryKnobRect(KnobArea);
             if (e.X > RotaryKnobRect.X && e.X < RotaryKnobRect.X + RotaryKnobRect.Width)

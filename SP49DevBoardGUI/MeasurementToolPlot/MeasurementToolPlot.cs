@@ -463,12 +463,6 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             }
 
 
-            // These geometry values are not used below; only tMin and tMax matter here.
-            Rectangle FullGraphArea = this.ClientRectangle;
-            int ActualGraphWidth = this.ClientRectangle.Width - LeftMargin - RightMargin;
-            int ActualGraphHeight = this.ClientRectangle.Height - TopMargin - BottomMargin;
-            Rectangle ActualGraphArea = new Rectangle(FullGraphArea.X + LeftMargin, FullGraphArea.Y + TopMargin, ActualGraphWidth, ActualGraphHeight);
-
             // Visible time window. Example: 10 divisions × 0.2 s with no shift gives −1 s to +1 s.
             double tMin = -NumHorizontalGrids / 2.0f * _HorizontalUnitPerDiv_S + _HorizontalOriginMarkerShift_S;
             double tMax = NumHorizontalGrids / 2.0f * _HorizontalUnitPerDiv_S + _HorizontalOriginMarkerShift_S;
@@ -699,11 +693,6 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
             }
 
 
-
-            Rectangle FullGraphArea = this.ClientRectangle;
-            int ActualGraphWidth = this.ClientRectangle.Width - LeftMargin - RightMargin;
-            int ActualGraphHeight = this.ClientRectangle.Height - TopMargin - BottomMargin;
-            Rectangle ActualGraphArea = new Rectangle(FullGraphArea.X + LeftMargin, FullGraphArea.Y + TopMargin, ActualGraphWidth, ActualGraphHeight);
 
             double tMin = -NumHorizontalGrids / 2.0f * _HorizontalUnitPerDiv_S + _HorizontalOriginMarkerShift_S;
             double tMax = NumHorizontalGrids / 2.0f * _HorizontalUnitPerDiv_S + _HorizontalOriginMarkerShift_S;
@@ -1374,12 +1363,6 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                         {
                             Y_FirstPoint = ActualGraphArea.Y;
                         }
-
-                        if (t_firstPoint < ActualGraphArea.X)
-                        {
-                            t_firstPoint = ActualGraphArea.X;
-                        }
-
 
                         PointsToPlot.Add(new PointF(t_Transition, Y_FirstPoint));
 
