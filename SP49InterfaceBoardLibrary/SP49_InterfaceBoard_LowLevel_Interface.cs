@@ -100,8 +100,8 @@ namespace SP49_InterfaceBoard_Library {
 	public class SP49_InterfaceBoard_LFFrame {
 
 		private ushort _LFTelegramBaudrate;
-		private byte[] _LFTelegramPayloadChips;
-		private uint _LFTelegramNumPayloadChips;
+		private byte[] _LFTelegramChips;
+		private uint _LFTelegramNumChips;
 
 		public SP49_InterfaceBoard_LFFrame(ushort LFTelegramBaudrate, double PreambleDurationMs, bool AddSyncPattern, byte[] PayloadBytes, bool IsInvertedManchester) {
 
@@ -131,7 +131,7 @@ namespace SP49_InterfaceBoard_Library {
 			// The buffer is rounded up to whole bytes. For example, 16 preamble + 18 sync + 2
 			// payload bytes (32 chips) = 66 chips, which needs 9 bytes. The last byte holds only 2
 			// real chips, and LFTelegramNumChips gives the true count.
-			_LFTelegramPayloadChips = new byte[(int)Math.Ceiling((PreambleNumChips + NumSyncPatternChips + NumPayloadChips) / 8.0)];
+			_LFTelegramChips = new byte[(int)Math.Ceiling((PreambleNumChips + NumSyncPatternChips + NumPayloadChips) / 8.0)];
 
 			int ChipCounter = 0;
 
@@ -146,8 +146,8 @@ namespace SP49_InterfaceBoard_Library {
 
 				// The bit is cleared before the OR, so the written value never depends on what the
 				// byte held before.
-				_LFTelegramPayloadChips[ByteIndex] = (byte)(_LFTelegramPayloadChips[ByteIndex] & ~(1 << (7 - BitInByteIndex))); // set bit to zero (i.e. 0)
-				_LFTelegramPayloadChips[ByteIndex] = (byte)(_LFTelegramPayloadChips[ByteIndex] | (PreambleChip << ((7 - BitInByteIndex)))); // OR bit with previously determined bit value (i.e. 0 or 1)
+				_LFTelegramChips[ByteIndex] = (byte)(_LFTelegramChips[ByteIndex] & ~(1 << (7 - BitInByteIndex))); // set bit to zero (i.e. 0)
+				_LFTelegramChips[ByteIndex] = (byte)(_LFTelegramChips[ByteIndex] | (PreambleChip << ((7 - BitInByteIndex)))); // OR bit with previously determined bit value (i.e. 0 or 1)
 
 				PreambleChip = (byte)(PreambleChip ^ 1);
 				ChipCounter++;
@@ -166,8 +166,8 @@ namespace SP49_InterfaceBoard_Library {
 					int ByteIndex = ChipCounter / 8;
 					int BitInByteIndex = ChipCounter % 8;
 
-					_LFTelegramPayloadChips[ByteIndex] = (byte)(_LFTelegramPayloadChips[ByteIndex] & ~(1 << (7 - BitInByteIndex))); // set bit to zero (i.e. 0)
-					_LFTelegramPayloadChips[ByteIndex] = (byte)(_LFTelegramPayloadChips[ByteIndex] | (ManchesterSyncPattern[i] << ((7 - BitInByteIndex)))); // OR bit with previously determined bit value (i.e. 0 or 1)
+					_LFTelegramChips[ByteIndex] = (byte)(_LFTelegramChips[ByteIndex] & ~(1 << (7 - BitInByteIndex))); // set bit to zero (i.e. 0)
+					_LFTelegramChips[ByteIndex] = (byte)(_LFTelegramChips[ByteIndex] | (ManchesterSyncPattern[i] << ((7 - BitInByteIndex)))); // OR bit with previously determined bit value (i.e. 0 or 1)
 
 					ChipCounter++;
 				}
@@ -208,16 +208,16 @@ namespace SP49_InterfaceBoard_Library {
 						int ByteIndex = ChipCounter / 8;
 						int BitInByteIndex = ChipCounter % 8;
 
-						_LFTelegramPayloadChips[ByteIndex] = (byte)(_LFTelegramPayloadChips[ByteIndex] & ~(1 << (7 - BitInByteIndex))); // set bit to zero (i.e. 0)
-						_LFTelegramPayloadChips[ByteIndex] = (byte)(_LFTelegramPayloadChips[ByteIndex] | (ManchesterChips[j] << ((7 - BitInByteIndex)))); // OR bit with previously determined bit value (i.e. 0 or 1)
+						_LFTelegramChips[ByteIndex] = (byte)(_LFTelegramChips[ByteIndex] & ~(1 << (7 - BitInByteIndex))); // set bit to zero (i.e. 0)
+						_LFTelegramChips[ByteIndex] = (byte)(_LFTelegramChips[ByteIndex] | (ManchesterChips[j] << ((7 - BitInByteIndex)))); // OR bit with previously determined bit value (i.e. 0 or 1)
 
 						ChipCounter++;
 					}
 				}
 			}
 
-			// Counts preamble, sync and payload chips together, not only the payload.
-			_LFTelegramNumPayloadChips = (uint)ChipCounter;
+			// Counts preamble, sync and payload chips together.
+			_LFTelegramNumChips = (uint)ChipCounter;
 
 		}
 
@@ -250,7 +250,7 @@ namespace SP49_InterfaceBoard_Library {
 				NumPayloadChips = PayloadBits.Length * 2;
 			}
 
-			_LFTelegramPayloadChips = new byte[(int)Math.Ceiling((PreambleNumChips + NumSyncPatternChips + NumPayloadChips) / 8.0)];
+			_LFTelegramChips = new byte[(int)Math.Ceiling((PreambleNumChips + NumSyncPatternChips + NumPayloadChips) / 8.0)];
 			int ChipCounter = 0;
 
 			// if Preamble shall be added ...
@@ -260,8 +260,8 @@ namespace SP49_InterfaceBoard_Library {
 				int ByteIndex = ChipCounter / 8;
 				int BitInByteIndex = ChipCounter % 8;
 
-				_LFTelegramPayloadChips[ByteIndex] = (byte)(_LFTelegramPayloadChips[ByteIndex] & ~(1 << (7 - BitInByteIndex))); // set bit to zero (i.e. 0)
-				_LFTelegramPayloadChips[ByteIndex] = (byte)(_LFTelegramPayloadChips[ByteIndex] | (PreambleChip << ((7 - BitInByteIndex)))); // OR bit with previously determined bit value (i.e. 0 or 1)
+				_LFTelegramChips[ByteIndex] = (byte)(_LFTelegramChips[ByteIndex] & ~(1 << (7 - BitInByteIndex))); // set bit to zero (i.e. 0)
+				_LFTelegramChips[ByteIndex] = (byte)(_LFTelegramChips[ByteIndex] | (PreambleChip << ((7 - BitInByteIndex)))); // OR bit with previously determined bit value (i.e. 0 or 1)
 
 				PreambleChip = (byte)(PreambleChip ^ 1);
 				ChipCounter++;
@@ -275,8 +275,8 @@ namespace SP49_InterfaceBoard_Library {
 					int ByteIndex = ChipCounter / 8;
 					int BitInByteIndex = ChipCounter % 8;
 
-					_LFTelegramPayloadChips[ByteIndex] = (byte)(_LFTelegramPayloadChips[ByteIndex] & ~(1 << (7 - BitInByteIndex))); // set bit to zero (i.e. 0)
-					_LFTelegramPayloadChips[ByteIndex] = (byte)(_LFTelegramPayloadChips[ByteIndex] | (ManchesterSyncPattern[i] << ((7 - BitInByteIndex)))); // OR bit with previously determined bit value (i.e. 0 or 1)
+					_LFTelegramChips[ByteIndex] = (byte)(_LFTelegramChips[ByteIndex] & ~(1 << (7 - BitInByteIndex))); // set bit to zero (i.e. 0)
+					_LFTelegramChips[ByteIndex] = (byte)(_LFTelegramChips[ByteIndex] | (ManchesterSyncPattern[i] << ((7 - BitInByteIndex)))); // OR bit with previously determined bit value (i.e. 0 or 1)
 
 					ChipCounter++;
 				}
@@ -313,14 +313,14 @@ namespace SP49_InterfaceBoard_Library {
 						int ByteIndex = ChipCounter / 8;
 						int BitInByteIndex = ChipCounter % 8;
 					
-						_LFTelegramPayloadChips[ByteIndex] = (byte)(_LFTelegramPayloadChips[ByteIndex] & ~(1 << (7 - BitInByteIndex))); // set bit to zero (i.e. 0)
-						_LFTelegramPayloadChips[ByteIndex] = (byte)(_LFTelegramPayloadChips[ByteIndex] | (ManchesterChips[j] << ((7 - BitInByteIndex)))); // OR bit with previously determined bit value (i.e. 0 or 1)
+						_LFTelegramChips[ByteIndex] = (byte)(_LFTelegramChips[ByteIndex] & ~(1 << (7 - BitInByteIndex))); // set bit to zero (i.e. 0)
+						_LFTelegramChips[ByteIndex] = (byte)(_LFTelegramChips[ByteIndex] | (ManchesterChips[j] << ((7 - BitInByteIndex)))); // OR bit with previously determined bit value (i.e. 0 or 1)
 						ChipCounter++;
 					}
 				}
 			}
 
-			_LFTelegramNumPayloadChips = (uint)ChipCounter;
+			_LFTelegramNumChips = (uint)ChipCounter;
 
 		}
 
@@ -335,13 +335,13 @@ namespace SP49_InterfaceBoard_Library {
 
 		public byte[] LFTelegramChips {
 			get {
-				return _LFTelegramPayloadChips;
+				return _LFTelegramChips;
 			}
 		}
 
 		public uint LFTelegramNumChips {
 			get {
-				return _LFTelegramNumPayloadChips;
+				return _LFTelegramNumChips;
 			}
 		}
 

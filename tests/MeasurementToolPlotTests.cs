@@ -249,7 +249,7 @@ namespace SP49DevBoardTests
             using (MeasurementToolPlot Plot = NewPlot())
             {
                 List<double> Reported = new List<double>();
-                Plot.VerticalRefShifted += (sender, e) => Reported.Add(e.NewShift_s);
+                Plot.VerticalRefShifted += (sender, e) => Reported.Add(e.NewShift_A);
                 Rectangle Area = Graph(Plot);
 
                 // The 1 mA handle sits one division above the bottom edge; up one more division.
@@ -266,7 +266,7 @@ namespace SP49DevBoardTests
             using (MeasurementToolPlot Plot = NewPlot())
             {
                 List<double> Reported = new List<double>();
-                Plot.VerticalOriginShifted += (sender, e) => Reported.Add(System.Math.Round(e.NewShift_s, 9));
+                Plot.VerticalOriginShifted += (sender, e) => Reported.Add(System.Math.Round(e.NewShift_A, 9));
                 Rectangle Whole = new Rectangle(0, 0, Plot.Width - 1, Plot.Height - 1);
                 Rectangle CheckBoxRow = new Rectangle(0, 0, Plot.Width - 1, Plot.TopMargin - 1);
 

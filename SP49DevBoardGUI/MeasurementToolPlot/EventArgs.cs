@@ -14,9 +14,9 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
     class VerticalReferenceShiftedEventArgs : EventArgs
     {
         /// <summary>
-        /// Holds amperes for current and trigger shifts despite the "_s" suffix.
+        /// The new shift in amperes, as the suffix says.
         /// </summary>
-        public double NewShift_s;
+        public double NewShift_A;
     }
     class TimebaseChangedEventArgs : EventArgs
     {

@@ -2744,7 +2744,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     {
                         _VerticalOriginMarkerShift_A = NewOrigin;
                         VerticalReferenceShiftedEventArgs e2 = new VerticalReferenceShiftedEventArgs();
-                        e2.NewShift_s = _VerticalOriginMarkerShift_A;
+                        e2.NewShift_A = _VerticalOriginMarkerShift_A;
                         if (onVerticalOrigShifted != null)
                         {
                             onVerticalOrigShifted(this, e2);
@@ -2774,7 +2774,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                         VerticalReferenceShiftedEventArgs e2 = new VerticalReferenceShiftedEventArgs();
                         // The event args carry the current channel's shift, not the pin shift just
                         // changed.
-                        e2.NewShift_s = _VerticalOriginMarkerShift_A;
+                        e2.NewShift_A = _VerticalOriginMarkerShift_A;
                         if (onVerticalOrigShifted != null)
                         {
                             onVerticalOrigShifted(this, e2);
@@ -2802,7 +2802,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     {
                         _VerticalPin1MarkerShift_V = NewOrigin;
                         VerticalReferenceShiftedEventArgs e2 = new VerticalReferenceShiftedEventArgs();
-                        e2.NewShift_s = _VerticalOriginMarkerShift_A;
+                        e2.NewShift_A = _VerticalOriginMarkerShift_A;
                         if (onVerticalOrigShifted != null)
                         {
                             onVerticalOrigShifted(this, e2);
@@ -2823,7 +2823,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                 {
                     _VerticalRefMarker_A = NewRef;
                     VerticalReferenceShiftedEventArgs e3 = new VerticalReferenceShiftedEventArgs();
-                    e3.NewShift_s = _VerticalRefMarker_A;
+                    e3.NewShift_A = _VerticalRefMarker_A;
                     if (onVerticalRefShifted != null)
                     {
                         onVerticalRefShifted(this, e3);
@@ -3466,7 +3466,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                         _VerticalOriginMarkerShift_A -= ShiftIncrement;
                     }
                     VerticalReferenceShiftedEventArgs e1 = new VerticalReferenceShiftedEventArgs();
-                    e1.NewShift_s = _VerticalOriginMarkerShift_A;
+                    e1.NewShift_A = _VerticalOriginMarkerShift_A;
                     if (onVerticalOrigShifted != null)
                     {
                         onVerticalOrigShifted(this, e1);
@@ -3498,7 +3498,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                         _VerticalPin0MarkerShift_V -= ShiftIncrement;
                     }
                     VerticalReferenceShiftedEventArgs e1 = new VerticalReferenceShiftedEventArgs();
-                    e1.NewShift_s = _VerticalOriginMarkerShift_A;
+                    e1.NewShift_A = _VerticalOriginMarkerShift_A;
                     if (onVerticalOrigShifted != null)
                     {
                         onVerticalOrigShifted(this, e1);
@@ -3528,7 +3528,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                         _VerticalPin1MarkerShift_V -= ShiftIncrement;
                     }
                     VerticalReferenceShiftedEventArgs e1 = new VerticalReferenceShiftedEventArgs();
-                    e1.NewShift_s = _VerticalOriginMarkerShift_A;
+                    e1.NewShift_A = _VerticalOriginMarkerShift_A;
                     if (onVerticalOrigShifted != null)
                     {
                         onVerticalOrigShifted(this, e1);
@@ -3566,7 +3566,7 @@ namespace SP49DevBoardGUI.MeasurementToolPlot
                     _VerticalRefMarker_A -= VerticalRefIncrement;
                 }
                 VerticalReferenceShiftedEventArgs e1 = new VerticalReferenceShiftedEventArgs();
-                e1.NewShift_s = _VerticalRefMarker_A;
+                e1.NewShift_A = _VerticalRefMarker_A;
                 if (onVerticalRefShifted != null)
                 {
                     onVerticalRefShifted(this, e1);
